@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+
+namespace LORDEVEL.PublicFunc
+{
+    /// <summary>
+    /// 保存
+    /// </summary>
+   public class SaveResult
+    {
+        FileType filetype;
+        string exportPath;
+        List<string> dic = new List<string>();
+        public SaveResult(List<string> result,FileType datatype,string path)
+        {
+            this.dic = result;
+            this.filetype = datatype;
+            this.exportPath = path;
+        }
+
+        /// <summary>
+        /// 保存导出结果成文本
+        /// </summary>
+        public void SaveFunction()
+        {
+            // When there is no path, nothing is written and no message is shown.
+            if (string.IsNullOrEmpty(exportPath)) return;
+            try
+            {
+                // FileMode.Create truncates an existing file. A file type with no case returns
+                // before Flush and Close, so the stream is left open and nothing is flushed.
+                FileStream f = new FileStream(exportPath, FileMode.Create);
+                StreamWriter st = new StreamWriter(f);
+                switch (this.filetype)
+                {
+                    case FileType.DL:
+                        for (int i = 0; i < this.dic.Count; ++i)
+                        {
+                            st.WriteLine(this.dic[i]);
+                        }
+                        break;
+                    case FileType.SQX:
+                        for (int i = 0; i < this.dic.Count; ++i)
+                        {
+                            st.WriteLine(this.dic[i]);
+                        }
+                        break;
+                    case FileType.ICD:
+                        for (int i = 0; i < this.dic.Count; ++i)
+                        {
+                            st.WriteLine(this.dic[i]);
+                        }
+                        break;
+                    default:
+                        return;
+                }
+                st.Flush();
+                f.Close();
+            }
+            catch (Exception ex)
+            {
+                // IO errors are only shown in a message box and are not passed to the caller.
+                MessageBox.Show(ex.ToString());
+            }
+        }
+        /// <summary>
+        /// 文件类型定义
+        /// 平面类型 纵断面类型 高程类型
+        /// </summary>
+        public enum FileType
+        {
+            DL,
+            SQX,
+            ICD
+        }
+
+    }
+}
