@@ -3,7 +3,6 @@ using Bentley.CifNET.GeometryModel;
 using Bentley.DgnPlatformNET.Elements;
 using LORDEVEL.PublicData;
 using LORDEVEL.SDK.Tools.OpenXML;
-using LORDEVEL.SDK.SDKClass;
 using LORDEVEL.PublicFunc.Util;
 using System;
 using System.Collections.Generic;

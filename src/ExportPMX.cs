@@ -1,6 +1,6 @@
 using Bentley.CifNET.GeometryModel;
-using LORDEVEL.PublicFunc.Util.LordevelJM;
-using LORDEVELRoadFunc.Export;
+using LORDEVEL.PublicFunc.Util;
+using static LORDEVEL.PublicFunc.Util.LordevelJM;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -5,13 +5,10 @@ using Bentley.CifNET.GeometryModel.Tool;
 using Bentley.CifNET.LinearGeometry;
 using Bentley.CifNET.Model;
 using Bentley.CifNET.Objects;
-using Bentley.GeometryNET.Intersection;
 using LORDEVEL.PublicData;
 using LORDEVEL.PublicFunc.EICADData;
 using LORDEVEL.PublicFunc.Util;
-using LORDEVEL.SDK.CivilSystem.GeometryModelСhanges;
 using LORDEVEL.SDK.CivilSystem.Util;
-using LORDEVEL.SDK.CivilSystem.Internal;
 using System.Windows.Forms;
 
 namespace LORDEVEL.PublicFunc

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Bentley.CifNET.GeometryModel;
 using Bentley.CifNET.LinearGeometry;
-using Bentley.CifNET.LinearGeometry.Vector;
 using Bentley.CifNET.Objects;
 using Bentley.GeometryNET;
 using LORDEVEL.PublicFunc.Util;
@@ -12,7 +11,6 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms.VisualStyles;
-using Bentley.Civil.Tpl;
 
 namespace LORDEVEL.PublicFunc
 {

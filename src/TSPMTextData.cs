@@ -2,25 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Bentley.CifNET.GeometryModel;
-using Bentley.CifNET.GeometryModel.Geometry.CivilGeometry.HalfEntity;
 using Bentley.CifNET.GeometryModel.Tool;
 using Bentley.CifNET.LinearGeometry;
-using Bentley.CifNET.LinearGeometry.Vector;
 using Bentley.CifNET.Objects;
 using Bentley.GeometryNET;
 using Bentley.MstnPlatformNET;
 using LORDEVEL.PublicData;
 using LORDEVEL.PublicFunc.Util;
-using LORDEVEL.SDK.Civil;
 using LORDEVEL.SDK.Tools;
 using LORDEVEL.SDK.Tools.OpenXML;
-using BMExcel;
+using static LORDEVEL.PublicFunc.BMExcel;
 using System.IO;
 using System.Text.RegularExpressions;
 using Bentley.MstnPlatformNET.InteropServices;
 using Bentley.DgnPlatformNET.Elements;
 using Bentley.DgnPlatformNET;
-using Bentley.Civil.Tpl;
 using System.Data;
 
 

@@ -1,7 +1,6 @@
 using Bentley.CifNET.GeometryModel;
 using Bentley.CifNET.Model;
 using Bentley.CifNET.Objects;
-using Bentley.CifNET.Objects.Serialization;
 using Bentley.GeometryNET;
 using LORDEVEL.PublicData;
 using LORDEVEL.PublicFunc.Util;

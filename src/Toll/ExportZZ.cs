@@ -6,8 +6,6 @@ using System.Data;
 using Bentley.GeometryNET;
 using Bentley.CifNET.GeometryModel;
 using LORDEVEL.SDK.Tools.OpenXML;
-using LORDEVEL.PublicFunc.Roadway;
-using Bentley.MicroStation.InteropServices;
 using LORDEVEL.PublicFunc.EICADData;
 using LORDEVEL.PublicFunc.Util;
 

@@ -4,9 +4,7 @@ using Bentley.CifNET.Objects;
 using Bentley.GeometryNET;
 using Bentley.Interop.MicroStationDGN;
 using LORDEVEL.PublicData;
-using LORDEVEL.SDK.CivilSystem;
 using System.Linq;
-using LORDEVEL.SDK.Common;
 
 namespace LORDEVEL.PublicFunc.Util
 {

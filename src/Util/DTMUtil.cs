@@ -5,7 +5,6 @@ using Bentley.CifNET.TerrainModel;
 using Bentley.TerrainModelNET;
 using Bentley.DgnPlatformNET;
 using System.Windows.Forms;
-using LORDEVEL.SDK.CivilSystem.Utility;
 using LORDEVEL.SDK.Tools;
 
 namespace LORDEVEL.PublicFunc.Util

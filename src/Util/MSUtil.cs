@@ -2,8 +2,6 @@ using Bentley.DgnPlatformNET.Elements;
 using Bentley.GeometryNET;
 using Bentley.Interop.MicroStationDGN;
 using Bentley.MstnPlatformNET;
-using LORDEVEL.PublicData.Model.ProjectConfig;
-using LORDEVEL.SDK.CivilSystem.Utility;
 using LORDEVEL.SDK.Tools;
 
 

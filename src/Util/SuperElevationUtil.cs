@@ -9,7 +9,6 @@ using Bentley.CifNET.Graphics;
 using Bentley.CifNET.Model;
 using Bentley.CifNET.Objects;
 using Bentley.DgnPlatformNET;
-using Bentley.Civil.RoadwayDesigner.Commands;
 
 using System;
 using System.Collections.Generic;
@@ -72,11 +71,11 @@ namespace LORDEVEL.PublicFunc.Util
                     DistanceAlongEntry newstart = DistanceAlongEntry.CreateForUI(0);
                     DistanceAlongEntry newstop = DistanceAlongEntry.CreateForUI(newend);
                     DistanceDefinitionMethod definitionMethod = default(DistanceDefinitionMethod);
-                    DistanceDefinition p_LinearEntityDistanceDefinition = new DistanceDefinition(default(DistanceDefinitionMethod), newstart, definitionMethod, newstop);
+                    DistanceDefinition newDistanceDefinition = new DistanceDefinition(default(DistanceDefinitionMethod), newstart, definitionMethod, newstop);
                     // The copy targets the whole road, 0 to PlanGeometry.Length, with both
                     // definition methods at their default. The rule is persisted and the 3D space
                     // is ensured before station equations are copied onto the new target.
-                    lxrule = new LinElemToLinElemStartEndDistanceRule(CivilModel.GetCivilModelAndCreateIfDontExist(activeObjectSpace), model.PlanSpace, newr, p_LinearEntityDistanceDefinition, newr, false, false, true);
+                    lxrule = new LinElemToLinElemStartEndDistanceRule(CivilModel.GetCivilModelAndCreateIfDontExist(activeObjectSpace), model.PlanSpace, newr, newDistanceDefinition, newr, false, false, true);
                     activeObjectSpace.PersistChanges(lxrule);
                     Helpers.CreateThreeDSpaceIfNotExistAndPersist(GeometricModel.GetGeometricModelAndCreateIfDontExist(activeObjectSpace), activeObjectSpace);
                     lxrule.CopyStationEquations();
@@ -170,8 +169,8 @@ namespace LORDEVEL.PublicFunc.Util
                     DistanceAlongEntry newstart = DistanceAlongEntry.CreateForUI(0);
                     DistanceAlongEntry newstop = DistanceAlongEntry.CreateForUI(newend);
                     DistanceDefinitionMethod definitionMethod = default(DistanceDefinitionMethod);
-                    DistanceDefinition p_LinearEntityDistanceDefinition = new DistanceDefinition(default(DistanceDefinitionMethod), newstart, definitionMethod, newstop);
-                    lxrule = new LinElemToLinElemStartEndDistanceRule(CivilModel.GetCivilModelAndCreateIfDontExist(activeObjectSpace), model.PlanSpace, newr, p_LinearEntityDistanceDefinition, newr, false, false, true);
+                    DistanceDefinition newDistanceDefinition = new DistanceDefinition(default(DistanceDefinitionMethod), newstart, definitionMethod, newstop);
+                    lxrule = new LinElemToLinElemStartEndDistanceRule(CivilModel.GetCivilModelAndCreateIfDontExist(activeObjectSpace), model.PlanSpace, newr, newDistanceDefinition, newr, false, false, true);
                     activeObjectSpace.PersistChanges(lxrule);
                     Helpers.CreateThreeDSpaceIfNotExistAndPersist(GeometricModel.GetGeometricModelAndCreateIfDontExist(activeObjectSpace), activeObjectSpace);
                     lxrule.CopyStationEquations();

@@ -27,6 +27,12 @@ namespace Bentley.Interop.MicroStationDGN
         void Refresh();
     }
 
+    [ComImport,
+     Guid("843662D0-5C7E-4C35-BB6C-5FAF920256D9")]
+    public interface ModelReference
+    {
+    }
+
 
     /// <summary>
     /// Sequential layout with 8-byte packing keeps these structs matching the native layout across

@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using Bentley.CifNET.GeometryModel;
+using Bentley.CifNET.Model;
+using Bentley.CifNET.Objects;
+
+namespace LORDEVEL.PublicFunc.Tests
+{
+    /// <summary>
+    /// What a caller inside the host starts from: the stand-in's object space, feature factory and model,
+    /// a scratch folder, and a WinForms timer that closes the message boxes the library shows.
+    /// </summary>
+    public class TestHost : IDisposable
+    {
+        public readonly IObjectSpace ObjectSpace = new ObjectSpace();
+        public readonly IFeatureFactory FeatureFactory = new FeatureFactory();
+        public readonly GeometricModel Model;
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "lordevel-" + Guid.NewGuid().ToString("N"));
+        /// <summary>How many message boxes were closed.</summary>
+        public int MessagesClosed;
+        readonly Timer closer = new Timer { Interval = 50 };
+
+        public TestHost()
+        {
+            Model = GeometricModel.GetGeometricModelAndCreateIfDontExist(ObjectSpace);
+            Directory.CreateDirectory(Dir);
+            closer.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    MessagesClosed++;
+                    form.Close();
+                }
+            };
+            closer.Start();
+        }
+
+        public PlanSpace PlanSpace { get { return Model.PlanSpace; } }
+
+        /// <summary>Writes a text file into the scratch folder and returns its path.</summary>
+        public string Write(string name, string text)
+        {
+            string path = Path.Combine(Dir, name);
+            File.WriteAllText(path, text, new UTF8Encoding(false));
+            return path;
+        }
+
+        public string PathOf(string name)
+        {
+            return Path.Combine(Dir, name);
+        }
+
+        public void Dispose()
+        {
+            closer.Stop();
+            closer.Dispose();
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+    }
+}
