@@ -84,14 +84,14 @@ namespace LORDEVEL.PublicFunc.Util
                 arc = CircularArc.Create2(point1, point2, ratioLength, angle.Radians);
             }
             
-                // The trimmed result is cast to ProfileLine. If the element is not that type, the
+                // The trimmed result is cast to Line. If the element is not that type, the
                 // ref argument becomes null.
-                line1 = line1.GetPartialByDistances(0.0, x) as ProfileLine;
+                line1 = line1.GetPartialByDistances(0.0, x) as Line;
           
          
 
             
-                line2 = line2.GetPartialByDistances(y, line2.Length) as ProfileLine;
+                line2 = line2.GetPartialByDistances(y, line2.Length) as Line;
            
 
 

@@ -224,7 +224,8 @@ namespace LORDEVEL.PublicFunc.Util
             }
 
             // Index 0 or 1 means the stretch before the first equation; index n reaches equation n
-            // - 1, the numbering GetStationFromDis hands out.
+            // - 1. With an equation at distance 0 (as SetEquation adds) this is the files' 1-based
+            // stretch number, one less than the index GetStationFromDis hands out.
             if (index <= 1)
             {
                 return DLSta - sta;
