@@ -5,7 +5,9 @@ cd "$(dirname "$0")"
 dotnet build tests/Tests.csproj -nologo -v q
 dotnet build example/Example.csproj -nologo -v q
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-export MONO_IOMAP=all LANG=C LC_ALL=C
+# C.UTF-8: the invariant culture, and UTF-8 as Encoding.Default, the same encoding Mono marshals strings in
+# (IniUtil decodes the name lists libkernel32.so returns with Encoding.Default; under plain C it is ASCII).
+export MONO_IOMAP=all LANG=C.UTF-8 LC_ALL=C.UTF-8
 set +e
 xvfb-run -a mono "$runner" tests/bin/Debug/net48/LORDEVEL.PublicFunc.Tests.dll -parallel none -noshadow -xml tests/bin/results.xml "$@" | tee tests/bin/results.txt
 rc=${PIPESTATUS[0]}
