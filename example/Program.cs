@@ -44,13 +44,13 @@ namespace LORDEVEL.Example
                 path.zdPath = files.Length > 2 ? files[2] : null;
             }
 
-            // The library reports through message boxes: print each one and close it, as a user would.
+            // The library reports through message boxes: close each one, as a user would.
             Timer closer = new Timer { Interval = 100 };
             closer.Tick += (s, e) =>
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                 {
-                    Console.WriteLine("message: " + string.Join(" ", form.Controls.Cast<Control>().Select(c => c.Text).Where(t => t != "")));
+                    Console.WriteLine("(closed a message box)");
                     form.Close();
                 }
             };
