@@ -69,7 +69,8 @@ namespace LORDEVEL.PublicFunc
                 double dis = 0;
                 int index = 0;
                 DLUtil.GetStationFromDis(planEntity, out dis, out index, item.X);
-                var dislick = Tostring(index);
+                // The index counts the start equation at distance 0, so the stretch letter is index - 1.
+                var dislick = Tostring(index - 1);
                 var fuhaos = "";
                 if (dis < 0) fuhaos = "-";
                 // Writes the minus sign before the letter prefix and then the absolute distance,
@@ -294,10 +295,10 @@ namespace LORDEVEL.PublicFunc
                 double dis = 0;
                 int index = 0;
                 DLUtil.GetStationFromDis(planEntity, out dis, out index, item.X);
-                // Turns the chainage index into a single letter with 'A' - 1 + index, so 1 gives
-                // 'A' and 2 gives 'B'. Unlike Tostring, an index above 26 runs past 'Z' into other
-                // characters, and 0 gives '@'.
-                string dislick = string.Format("{0}", (char)('A' - 1 + index));
+                // Turns the chainage index into a single letter with 'A' - 2 + index (the index
+                // counts the start equation at distance 0), so 2 gives 'A' and 3 gives 'B'. Unlike
+                // Tostring, a high index runs past 'Z' into other characters, and 1 gives '@'.
+                string dislick = string.Format("{0}", (char)('A' - 2 + index));
                 string fuhaos = "";
                 if (dis < 0) fuhaos = "-";
                 // Each row ends with fixed trailing fields appended after the radius, so every row

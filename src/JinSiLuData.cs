@@ -332,7 +332,8 @@ namespace LORDEVEL.PublicFunc
                         }
                         for (int i = 0; i < datals.Count; i++)
                         {
-                            double lastsXi = stationing.GetStationEquation(i).AbsoluteStation;
+                            // Station minus this offset is the distance: ahead station less the equation's distance.
+                            double lastsXi = datals[i].NextStation - stationing.GetStationEquation(i).AbsoluteStation;
                             // The last equation has no upper bound, so any station at or after its
                             // before-station is counted.
                             if (i == count - 1) //最后一个断链之后的里程计算
@@ -406,15 +407,15 @@ namespace LORDEVEL.PublicFunc
                     if (datas[line].Last() == "1")
                     {
                         double lentlineCoodinate = double.Parse(datas[line][8]);
-                        lordevelJM.AddLine(lentlineCoodinate, double.Parse(datas[line][6]));
+                        lordevelJM.AddLine(lentlineCoodinate, double.Parse(datas[line][6]), false);
                     }
                     if (datas[line].Last() == "2")
                     {
                         double radius = double.Parse(datas[line][3]);
                         double aglCoodinate = double.Parse(datas[line][8]);
-                        // Field 11 equal to "1" means a left-hand curve; any other value means
-                        // right-hand.
-                        Hand hand = datas[line][11] == "1" ? Hand.Left : Hand.Right;
+                        // Field 11 equal to "1" means a right-hand curve; any other value means
+                        // left-hand.
+                        Hand hand = datas[line][11] == "1" ? Hand.Right : Hand.Left;
                         lordevelJM.AddArc(radius, aglCoodinate, hand, -9999, true);
 
                     }
@@ -423,7 +424,7 @@ namespace LORDEVEL.PublicFunc
                         double radius = double.Parse(datas[line][3]);
                         double spiral = double.Parse(datas[line][7]);
                         double lenthCoodinate = double.Parse(datas[line][8]);
-                        Hand hand = datas[line][11] == "1" ? Hand.Left : Hand.Right;
+                        Hand hand = datas[line][11] == "1" ? Hand.Right : Hand.Left;
                         lordevelJM.AddSprial(radius, spiral, lenthCoodinate, hand, -9999, true);
                     }
                 }
