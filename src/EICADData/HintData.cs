@@ -21,7 +21,7 @@ namespace LORDEVEL.PublicFunc.EICADData
         List<FilePath> filePaths = new List<FilePath>();
         /// <summary>
         /// Files are matched by name without extension, so a .prj or .zdm file attaches only to a
-        /// .pm file listed earlier by GetFiles; a later .pm file gets no project or profile path.
+        /// .pm file listed earlier (by name); a later .pm file gets no project or profile path.
         /// </summary>
         public HintData(String dir)
         {
@@ -33,7 +33,8 @@ namespace LORDEVEL.PublicFunc.EICADData
             }
             DirectoryInfo folder = new DirectoryInfo(dir);
 
-            foreach (FileInfo file in folder.GetFiles())
+            // Listed by name, as Windows lists them, so each .pm comes before its .prj and .zdm.
+            foreach (FileInfo file in System.Linq.Enumerable.OrderBy(folder.GetFiles(), f => f.Name, StringComparer.OrdinalIgnoreCase))
             {
                 FilePath filePath = new FilePath();
 

@@ -346,6 +346,7 @@ namespace LORDEVEL.PublicFunc.Util
             }
             
             DVector3d bh = head.pt - back.pt;
+            bh.TryNormalize(out bh);
             DVector3d pianV = bh.RotateXY(Angle.FromRadians(α));
 
             
