@@ -10,6 +10,39 @@ namespace Bentley.CifNET.LinearGeometry
     /// </summary>
     public abstract class ProfileElement : LinearElement
     {
+        // The plan element that ProfileLine, ProfileCircularArc, ProfileLineString and
+        // ProfileComplex forward to; null for ProfileParabola, which computes its own.
+        private readonly LinearElement m_inner;
+
+        protected ProfileElement()
+        {
+        }
+
+        internal ProfileElement(LinearElement inner)
+        {
+            m_inner = inner;
+        }
+
+        public override double Length
+        {
+            get { return m_inner.Length; }
+        }
+
+        internal override void Evaluate(double distance, out DPoint3d point, out double direction)
+        {
+            m_inner.Evaluate(distance, out point, out direction);
+        }
+
+        internal override double[] SampleDistances()
+        {
+            return m_inner != null ? m_inner.SampleDistances() : base.SampleDistances();
+        }
+
+        internal override double ProjectDistance(DPoint3d point)
+        {
+            return m_inner != null ? m_inner.ProjectDistance(point) : base.ProjectDistance(point);
+        }
+
         /// <summary>
         /// Elevation at a distance along the alignment; before the start and after the end the
         /// end tangents are followed.
@@ -61,11 +94,12 @@ namespace Bentley.CifNET.LinearGeometry
         private readonly Line m_line;
 
         public ProfileLine(DPoint3d start, DPoint3d end)
+            : this(new Line(Flat(start), Flat(end)))
         {
-            m_line = new Line(Flat(start), Flat(end));
         }
 
         private ProfileLine(Line line)
+            : base(line)
         {
             m_line = line;
         }
@@ -81,26 +115,6 @@ namespace Bentley.CifNET.LinearGeometry
                 DPoint3d e = m_line.EndPoint.Coordinates;
                 return (e.Y - s.Y) / (e.X - s.X) * 100.0;
             }
-        }
-
-        public override double Length
-        {
-            get { return m_line.Length; }
-        }
-
-        internal override void Evaluate(double distance, out DPoint3d point, out double direction)
-        {
-            m_line.Evaluate(distance, out point, out direction);
-        }
-
-        internal override double[] SampleDistances()
-        {
-            return m_line.SampleDistances();
-        }
-
-        internal override double ProjectDistance(DPoint3d point)
-        {
-            return m_line.ProjectDistance(point);
         }
 
         public override LinearElement GetOffsetElement(double offset)
@@ -122,6 +136,7 @@ namespace Bentley.CifNET.LinearGeometry
         private readonly CircularArc m_arc;
 
         private ProfileCircularArc(CircularArc arc)
+            : base(arc)
         {
             m_arc = arc;
         }
@@ -151,26 +166,6 @@ namespace Bentley.CifNET.LinearGeometry
                 m_arc.PIPoint(out pi);
                 return pi;
             }
-        }
-
-        public override double Length
-        {
-            get { return m_arc.Length; }
-        }
-
-        internal override void Evaluate(double distance, out DPoint3d point, out double direction)
-        {
-            m_arc.Evaluate(distance, out point, out direction);
-        }
-
-        internal override double[] SampleDistances()
-        {
-            return m_arc.SampleDistances();
-        }
-
-        internal override double ProjectDistance(DPoint3d point)
-        {
-            return m_arc.ProjectDistance(point);
         }
 
         public override LinearElement GetOffsetElement(double offset)
@@ -300,13 +295,14 @@ namespace Bentley.CifNET.LinearGeometry
         private readonly LineString m_path;
 
         public ProfileLineString(DPoint3d[] vertices)
+            : this(new LineString(Array.ConvertAll(vertices, v => Flat(v))))
         {
-            DPoint3d[] flat = new DPoint3d[vertices.Length];
-            for (int i = 0; i < vertices.Length; i++)
-            {
-                flat[i] = Flat(vertices[i]);
-            }
-            m_path = new LineString(flat);
+        }
+
+        private ProfileLineString(LineString path)
+            : base(path)
+        {
+            m_path = path;
         }
 
         public int VerticesCount
@@ -317,26 +313,6 @@ namespace Bentley.CifNET.LinearGeometry
         public DPoint3d Vertex(int index)
         {
             return m_path.GetVertices()[index];
-        }
-
-        public override double Length
-        {
-            get { return m_path.Length; }
-        }
-
-        internal override void Evaluate(double distance, out DPoint3d point, out double direction)
-        {
-            m_path.Evaluate(distance, out point, out direction);
-        }
-
-        internal override double[] SampleDistances()
-        {
-            return m_path.SampleDistances();
-        }
-
-        internal override double ProjectDistance(DPoint3d point)
-        {
-            return m_path.ProjectDistance(point);
         }
 
         public override LinearElement GetOffsetElement(double offset)
@@ -359,34 +335,20 @@ namespace Bentley.CifNET.LinearGeometry
         private readonly LinearComplex m_chain;
 
         public ProfileComplex(ProfileElement[] elements)
+            : this(elements, new LinearComplex(elements))
+        {
+        }
+
+        private ProfileComplex(ProfileElement[] elements, LinearComplex chain)
+            : base(chain)
         {
             m_elements = (ProfileElement[])elements.Clone();
-            m_chain = new LinearComplex(m_elements);
+            m_chain = chain;
         }
 
         public ProfileElement[] GetSubProfileElements()
         {
             return (ProfileElement[])m_elements.Clone();
-        }
-
-        public override double Length
-        {
-            get { return m_chain.Length; }
-        }
-
-        internal override void Evaluate(double distance, out DPoint3d point, out double direction)
-        {
-            m_chain.Evaluate(distance, out point, out direction);
-        }
-
-        internal override double[] SampleDistances()
-        {
-            return m_chain.SampleDistances();
-        }
-
-        internal override double ProjectDistance(DPoint3d point)
-        {
-            return m_chain.ProjectDistance(point);
         }
 
         public override LinearElement GetOffsetElement(double offset)

@@ -99,13 +99,10 @@ namespace Bentley.CifNET.GeometryModel
     /// </summary>
     public class LinearEntity2dInPlan : LinearEntity2d
     {
-        internal LinearEntity2dInPlan(GeometricModel model, string name)
+        internal LinearEntity2dInPlan(string name)
             : base(name)
         {
-            Model = model;
         }
-
-        public GeometricModel Model { get; }
 
         public new LinearComplex BaseGeometry
         {
@@ -147,7 +144,7 @@ namespace Bentley.CifNET.GeometryModel
         {
             if (StationingEntity == null)
             {
-                StationingEntity = new StationingEntity(this);
+                StationingEntity = new StationingEntity();
             }
             StationingEntity.StartStation = station.Value - distance.Value;
         }
@@ -195,13 +192,8 @@ namespace Bentley.CifNET.GeometryModel
     /// </summary>
     public class LinearEntity3d
     {
-        internal LinearEntity3d(LinearEntity2dInPlan planEntity, ProfileEntity profileEntity)
+        internal LinearEntity3d()
         {
-            PlanEntity = planEntity;
-            ProfileEntity = profileEntity;
         }
-
-        public LinearEntity2dInPlan PlanEntity { get; }
-        public ProfileEntity ProfileEntity { get; }
     }
 }

@@ -28,11 +28,10 @@ namespace Bentley.CifNET.GeometryModel
     public class StationEntry
     {
         public double Value { get; set; }
-        public LinearEntity Entity { get; private set; }
 
         public static StationEntry CreateForUI(double station, LinearEntity entity)
         {
-            return new StationEntry { Value = station, Entity = entity };
+            return new StationEntry { Value = station };
         }
     }
 

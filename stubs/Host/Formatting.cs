@@ -10,41 +10,18 @@ namespace Bentley.CifNET.Formatting
     /// </summary>
     public class ValueFormat
     {
-        private readonly Func<double, string> m_format;
-
-        public ValueFormat(string name, Func<double, string> format)
-        {
-            Name = name;
-            m_format = format;
-        }
-
-        public string Name { get; }
-
-        public string Format(double value)
-        {
-            return m_format(value);
-        }
     }
 
     public static class CommonFormat
     {
         /// <summary>Real number with 4 decimals.</summary>
-        public static readonly ValueFormat Real4 = new ValueFormat("Real4", v => v.ToString("F4", CultureInfo.InvariantCulture));
+        public static readonly ValueFormat Real4 = new ValueFormat();
     }
 
     public static class AlignmentStationFormat
     {
         /// <summary>Station as K1+234.567.</summary>
-        public static readonly ValueFormat SE_K_PlusNNN = new ValueFormat("SE_K_PlusNNN", FormatKStation);
-
-        private static string FormatKStation(double value)
-        {
-            string sign = value < 0 ? "-" : "";
-            double abs = Math.Round(Math.Abs(value), 3);
-            double km = Math.Floor(abs / 1000.0);
-            double m = abs - km * 1000.0;
-            return sign + "K" + km.ToString("F0", CultureInfo.InvariantCulture) + "+" + m.ToString("000.000", CultureInfo.InvariantCulture);
-        }
+        public static readonly ValueFormat SE_K_PlusNNN = new ValueFormat();
     }
 
     /// <summary>

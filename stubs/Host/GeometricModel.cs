@@ -50,7 +50,7 @@ namespace Bentley.CifNET.GeometryModel
             {
                 return false;
             }
-            ThreeDSpace = new ThreeDSpace(this);
+            ThreeDSpace = new ThreeDSpace();
             return true;
         }
 
@@ -162,7 +162,7 @@ namespace Bentley.CifNET.GeometryModel
 
         public LinearEntity2d CreateLinearEntity2d(LinearElement geometry)
         {
-            LinearEntity2dInPlan entity = new LinearEntity2dInPlan(m_space.Model, m_name);
+            LinearEntity2dInPlan entity = new LinearEntity2dInPlan(m_name);
             entity.FeatureName = m_featureFactory != null ? m_featureFactory.FeatureName : "";
             entity.AssignGeometry(geometry);
             m_space.Model.LinearEntityNameSet.Add(entity);
@@ -242,37 +242,22 @@ namespace Bentley.CifNET.GeometryModel
     /// </summary>
     public class ThreeDSpace : ILinearEntity3dFactory
     {
-        private readonly List<LinearEntity3d> m_entities = new List<LinearEntity3d>();
-
-        internal ThreeDSpace(GeometricModel model)
+        internal ThreeDSpace()
         {
-            Model = model;
         }
-
-        public GeometricModel Model { get; }
 
         /// <summary>The active terrain surface, or null.</summary>
         public SurfaceEntity DefaultDTMEntity { get; set; }
-
-        public IEnumerable<LinearEntity3d> LinearEntities3d
-        {
-            get { return m_entities.ToArray(); }
-        }
 
         public ILinearEntity3dFactory GetLinearEntity3dFactory()
         {
             return this;
         }
 
-        /// <summary>
-        /// The 3D entity of a plan entity; a plan entity has one, so an earlier one is replaced.
-        /// </summary>
+        /// <summary>The 3D entity of a plan entity.</summary>
         public LinearEntity3d CreateLinearEntity3d(LinearEntity2dInPlan planEntity, ProfileEntity profileEntity)
         {
-            m_entities.RemoveAll(e => e.PlanEntity == planEntity);
-            LinearEntity3d entity = new LinearEntity3d(planEntity, profileEntity);
-            m_entities.Add(entity);
-            return entity;
+            return new LinearEntity3d();
         }
     }
 

@@ -12,7 +12,6 @@ namespace Bentley.CifNET.Graphics
     public interface ISymbologyProxy
     {
         uint Id { get; }
-        string TemplatePath { get; }
         void AttachTemplate(string templatePath);
     }
 
@@ -24,11 +23,9 @@ namespace Bentley.CifNET.Graphics
         private class SymbologyProxy : ISymbologyProxy
         {
             public uint Id { get; set; }
-            public string TemplatePath { get; private set; }
 
             public void AttachTemplate(string templatePath)
             {
-                TemplatePath = templatePath;
             }
         }
 

@@ -29,16 +29,13 @@ namespace Bentley.CifNET.Model
     {
         private static readonly ConditionalWeakTable<IObjectSpace, CivilModel> s_models = new ConditionalWeakTable<IObjectSpace, CivilModel>();
 
-        private CivilModel(IObjectSpace objectSpace)
+        private CivilModel()
         {
-            ObjectSpace = objectSpace;
         }
-
-        public IObjectSpace ObjectSpace { get; }
 
         public static CivilModel GetCivilModelAndCreateIfDontExist(IObjectSpace objectSpace)
         {
-            return s_models.GetValue(objectSpace, os => new CivilModel(os));
+            return s_models.GetValue(objectSpace, os => new CivilModel());
         }
     }
 }

@@ -13,14 +13,12 @@ namespace Bentley.DgnPlatformNET
         private readonly LevelCache m_levelCache;
         private readonly DgnColorMap m_colorMap = new DgnColorMap();
 
-        public DgnFile(string fileName)
+        public DgnFile()
         {
-            FileName = fileName;
-            m_levelCache = new LevelCache(this);
-            DefaultModel = new DgnModel(this, "Default");
+            m_levelCache = new LevelCache();
+            DefaultModel = new DgnModel();
         }
 
-        public string FileName { get; }
         public DgnModel DefaultModel { get; }
 
         public LevelCache GetLevelCache()
@@ -41,15 +39,6 @@ namespace Bentley.DgnPlatformNET
     {
         private readonly List<Element> m_elements = new List<Element>();
 
-        public DgnModel(DgnFile file, string name)
-        {
-            File = file;
-            Name = name;
-        }
-
-        public DgnFile File { get; }
-        public string Name { get; }
-
         public IEnumerable<Element> Elements
         {
             get { return m_elements.ToArray(); }
@@ -66,20 +55,10 @@ namespace Bentley.DgnPlatformNET
     /// </summary>
     public class LevelCache
     {
-        private readonly DgnFile m_file;
         private readonly Dictionary<string, LevelHandle> m_levels = new Dictionary<string, LevelHandle>();
 
-        internal LevelCache(DgnFile file)
+        internal LevelCache()
         {
-            m_file = file;
-        }
-
-        /// <summary>Adds a level with its by-level colour (a colour-table index or an RGB value).</summary>
-        public LevelHandle CreateLevel(string name, uint color)
-        {
-            LevelHandle level = new LevelHandle(name, new LevelDefinitionColor(color, m_file));
-            m_levels[name] = level;
-            return level;
         }
 
         /// <summary>The level; an invalid handle when there is none of that name.</summary>
@@ -90,7 +69,7 @@ namespace Bentley.DgnPlatformNET
             {
                 return level;
             }
-            return new LevelHandle(name, null);
+            return new LevelHandle(null);
         }
     }
 
@@ -98,13 +77,10 @@ namespace Bentley.DgnPlatformNET
     {
         private readonly LevelDefinitionColor m_color;
 
-        internal LevelHandle(string name, LevelDefinitionColor color)
+        internal LevelHandle(LevelDefinitionColor color)
         {
-            Name = name;
             m_color = color;
         }
-
-        public string Name { get; }
 
         public bool IsValid
         {
@@ -181,11 +157,6 @@ namespace Bentley.DgnPlatformNET
             return new RgbColorDef(m_colors[index]);
         }
 
-        public void SetColor(int index, RgbColorDef color)
-        {
-            m_colors[index] = color.ToInt();
-        }
-
         /// <summary>
         /// The RGB of an element colour: a table index (below 256) is looked up in the file's
         /// table, any other value is an RGB value plus 256.
@@ -247,43 +218,18 @@ namespace Bentley.DgnPlatformNET.Elements
 namespace Bentley.MstnPlatformNET
 {
     /// <summary>
-    /// A message shown to the user.
-    /// </summary>
-    public class Message
-    {
-        internal Message(string text, string details, bool openAlert)
-        {
-            Text = text;
-            Details = details;
-            OpenAlert = openAlert;
-        }
-
-        public string Text { get; }
-        public string Details { get; }
-        public bool OpenAlert { get; }
-    }
-
-    /// <summary>
-    /// The host's message list: error messages are kept (and written to standard error).
+    /// The host's message list: error messages are written to standard error.
     /// </summary>
     public class MessageCenter
     {
-        private readonly List<Message> m_errors = new List<Message>();
-
         private MessageCenter()
         {
         }
 
         public static MessageCenter Instance { get; } = new MessageCenter();
 
-        public IEnumerable<Message> ErrorMessages
-        {
-            get { return m_errors.ToArray(); }
-        }
-
         public void ShowErrorMessage(string message, string details, bool openAlert)
         {
-            m_errors.Add(new Message(message, details, openAlert));
             System.Console.Error.WriteLine(message);
         }
     }
@@ -295,7 +241,7 @@ namespace Bentley.MstnPlatformNET
     {
         private Session()
         {
-            ActiveDgnFile = new Bentley.DgnPlatformNET.DgnFile("Untitled.dgn");
+            ActiveDgnFile = new Bentley.DgnPlatformNET.DgnFile();
         }
 
         public static Session Instance { get; } = new Session();
@@ -342,12 +288,8 @@ namespace Bentley.MstnPlatformNET.InteropServices
 
         private class StandInDesignFile : DesignFile
         {
-            /// <summary>How many times the view of the file was refreshed.</summary>
-            public int RefreshCount { get; private set; }
-
             public void Refresh()
             {
-                RefreshCount++;
             }
         }
 

@@ -64,14 +64,10 @@ namespace Bentley.CifNET.GeometryModel.RoadwayDesigner
         internal Corridor(string name, LinearEntity baseHorizontal, CorridorType type, CorridorSubType subType)
         {
             Name = name;
-            Type = type;
-            SubType = subType;
             CorridorRule = new CorridorRule(baseHorizontal);
         }
 
         public string Name { get; set; }
-        public CorridorType Type { get; }
-        public CorridorSubType SubType { get; }
         public CorridorRule CorridorRule { get; }
 
         public BaseCorridorRule BaseRule
@@ -102,7 +98,7 @@ namespace Bentley.CifNET.GeometryModel.RoadwayDesigner
 
         public ParametricConstraint AddParametricConstraint(DistanceDefinition range, string label, ParametricConstraint.ParametricConstraintType type, double startValue, double stopValue)
         {
-            ParametricConstraint constraint = new ParametricConstraint(range, label, type, startValue, stopValue);
+            ParametricConstraint constraint = new ParametricConstraint(range, label, startValue, stopValue);
             m_constraints.Add(constraint);
             return constraint;
         }
@@ -145,7 +141,7 @@ namespace Bentley.CifNET.GeometryModel.RoadwayDesigner
         /// </summary>
         public TemplateDrop AddTemplateDrop(DistanceDefinition range, DistanceEntry interval, Template template, DistanceEntry startTransitionLength, DistanceEntry endTransitionLength, IObjectSpace objectSpace, string name)
         {
-            TemplateDrop drop = new TemplateDrop(name, range, interval.Value, template, startTransitionLength.Value, endTransitionLength.Value);
+            TemplateDrop drop = new TemplateDrop(range, interval.Value, template);
             m_templateDrops.Add(drop);
             ForceEvaluate(objectSpace);
             return drop;
@@ -190,22 +186,16 @@ namespace Bentley.CifNET.GeometryModel.RoadwayDesigner
     /// </summary>
     public class TemplateDrop
     {
-        internal TemplateDrop(string name, DistanceDefinition range, double interval, Template template, double startTransitionLength, double endTransitionLength)
+        internal TemplateDrop(DistanceDefinition range, double interval, Template template)
         {
-            Name = name;
             Range = range;
             Interval = interval;
             Template = template;
-            StartTransitionLength = startTransitionLength;
-            EndTransitionLength = endTransitionLength;
         }
 
-        public string Name { get; }
         public DistanceDefinition Range { get; }
         public double Interval { get; }
         public Template Template { get; }
-        public double StartTransitionLength { get; }
-        public double EndTransitionLength { get; }
     }
 
     /// <summary>
@@ -218,18 +208,16 @@ namespace Bentley.CifNET.GeometryModel.RoadwayDesigner
             LinearRampValue = 0
         }
 
-        internal ParametricConstraint(DistanceDefinition range, string label, ParametricConstraintType type, double startValue, double stopValue)
+        internal ParametricConstraint(DistanceDefinition range, string label, double startValue, double stopValue)
         {
             Range = range;
             Label = label;
-            Type = type;
             StartValue = startValue;
             StopValue = stopValue;
         }
 
         public DistanceDefinition Range { get; }
         public string Label { get; }
-        public ParametricConstraintType Type { get; }
         public double StartValue { get; }
         public double StopValue { get; }
     }
@@ -289,7 +277,6 @@ namespace Bentley.CifNET.GeometryModel.RoadwayDesigner
         public Template(string xml, bool isInstance)
         {
             Xml = xml;
-            IsInstance = isInstance;
             if (!string.IsNullOrEmpty(xml))
             {
                 Name = (string)XElement.Parse(xml).Attribute("name");
@@ -297,7 +284,6 @@ namespace Bentley.CifNET.GeometryModel.RoadwayDesigner
         }
 
         public string Xml { get; }
-        public bool IsInstance { get; }
         public string Name { get; }
         public string LibraryPath { get; set; }
     }

@@ -12,13 +12,6 @@ namespace Bentley.CifNET.GeometryModel
     {
         private readonly List<StationEquation> m_equations = new List<StationEquation>();
 
-        internal StationingEntity(LinearEntity2dInPlan entity)
-        {
-            Entity = entity;
-        }
-
-        public LinearEntity2dInPlan Entity { get; }
-
         /// <summary>Station at distance 0.</summary>
         public double StartStation { get; set; }
 
@@ -88,14 +81,11 @@ namespace Bentley.CifNET.GeometryModel
     {
         public LinElemToLinElemStartEndDistanceRule(CivilModel civilModel, PlanSpace planSpace, LinearEntity2dInPlan source, DistanceDefinition range, LinearEntity templateEntity, bool startLocked, bool endLocked, bool copyFeature)
         {
-            CivilModel = civilModel;
             SourceLinearEntity = source;
             StartDistance = range.StartDistance.Value;
             EndDistance = range.EndDistance.Value;
-            StartLocked = startLocked;
-            EndLocked = endLocked;
 
-            LinearEntity2dInPlan target = new LinearEntity2dInPlan(planSpace.Model, templateEntity.Name);
+            LinearEntity2dInPlan target = new LinearEntity2dInPlan(templateEntity.Name);
             if (copyFeature)
             {
                 target.FeatureName = templateEntity.FeatureName;
@@ -107,13 +97,10 @@ namespace Bentley.CifNET.GeometryModel
             target.AddRuleReference(this);
         }
 
-        public CivilModel CivilModel { get; }
         public LinearEntity2dInPlan SourceLinearEntity { get; }
         public LinearEntity TargetLinearEntity { get; }
         public double StartDistance { get; }
         public double EndDistance { get; }
-        public bool StartLocked { get; }
-        public bool EndLocked { get; }
 
         /// <summary>
         /// Gives the target the source's stationing over the copied range: its start station is

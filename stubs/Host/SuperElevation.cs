@@ -71,12 +71,6 @@ namespace Bentley.CifNET.GeometryModel.SuperElevation
         public SuperElevationSectionNamedEntityRule Rule { get; }
         public SuperElevationNameSet SuperElevationNameSet { get; }
 
-        /// <summary>True between BeginCompute and the matching EndCompute.</summary>
-        public bool IsComputing
-        {
-            get { return m_computeDepth > 0; }
-        }
-
         public void BeginCompute(bool suspend)
         {
             if (suspend)
@@ -114,13 +108,11 @@ namespace Bentley.CifNET.GeometryModel.SuperElevation
         {
             TargetSuperElevationSection = section;
             BaseHorizontal = baseHorizontal;
-            SuperElevationEntity = superElevationEntity;
             Settings = new SuperElevationSettings();
         }
 
         public SuperElevationSectionNamedEntity TargetSuperElevationSection { get; }
         public LinearEntity BaseHorizontal { get; }
-        public LinearEntity2dInPlan SuperElevationEntity { get; }
         public SuperElevationSettings Settings { get; }
 
         public SuperElevationNameSet SuperElevationNameSet
@@ -176,12 +168,9 @@ namespace Bentley.CifNET.GeometryModel.SuperElevation
     /// </summary>
     public class SuperElevationNamedEntityRule
     {
-        internal SuperElevationNamedEntityRule(SuperElevationNamedEntity super)
+        internal SuperElevationNamedEntityRule()
         {
-            SuperElevation = super;
         }
-
-        public SuperElevationNamedEntity SuperElevation { get; }
     }
 
     /// <summary>
@@ -196,19 +185,15 @@ namespace Bentley.CifNET.GeometryModel.SuperElevation
         {
             Section = section;
             Name = name;
-            Type = type;
-            Side = side;
             double sign = side == Side.Left ? -1.0 : 1.0;
             InsideEdgeOffset = sign * Math.Abs(offset);
             OutsideEdgeOffset = sign * (Math.Abs(offset) + Math.Abs(width));
             NormalCrossSlope = normalCrossSlope;
-            Rule = new SuperElevationNamedEntityRule(this);
+            Rule = new SuperElevationNamedEntityRule();
         }
 
         public SuperElevationSectionNamedEntity Section { get; }
         public string Name { get; set; }
-        public SuperElevationType Type { get; }
-        public Side Side { get; }
         public double InsideEdgeOffset { get; }
         public double OutsideEdgeOffset { get; }
         public double NormalCrossSlope { get; }
@@ -350,7 +335,6 @@ namespace Bentley.CifNET.GeometryModel.SuperElevation
             Type = type;
             RDPointType = pointType;
             NonLinearCurveLength = nonLinearCurveLength;
-            IsLocked = locked;
         }
 
         public SuperElevationNamedEntity SuperElevation { get; }
@@ -360,9 +344,6 @@ namespace Bentley.CifNET.GeometryModel.SuperElevation
         public SuperElevationTransitionType Type { get; }
         public RDSuperPointType RDPointType { get; }
         public double NonLinearCurveLength { get; }
-        public bool IsLocked { get; }
-        public SuperElevationSlopeConstraintType SlopeConstraint { get; private set; }
-        public SuperElevationDistanceConstraintType DistanceConstraint { get; private set; }
 
         public double Distance
         {
@@ -385,7 +366,6 @@ namespace Bentley.CifNET.GeometryModel.SuperElevation
         /// </summary>
         public void SetSlopeConstraint(OptionEntry<SuperElevationSlopeConstraintType> type, SuperElevationNamedEntity super, SuperElevationTransitionEntity reference, SlopeEntry slope)
         {
-            SlopeConstraint = type.Value;
             if (type.Value == SuperElevationSlopeConstraintType.ComputeCrossSlopeAutomatically && reference != null)
             {
                 CrossSlope = reference.CrossSlope;
@@ -402,7 +382,6 @@ namespace Bentley.CifNET.GeometryModel.SuperElevation
         /// </summary>
         public void SetDistanceConstraint(OptionEntry<SuperElevationDistanceConstraintType> type, SuperElevationTransitionEntity reference, SuperElevationNamedEntity super, DoubleEntry offset)
         {
-            DistanceConstraint = type.Value;
             if (reference != null)
             {
                 DistanceEntry.Value = reference.Distance + (offset != null ? offset.Value : 0);

@@ -81,24 +81,14 @@ namespace Bentley.CifNET.TerrainModel
     /// <summary>A surface of the model.</summary>
     public abstract class SurfaceEntity
     {
-        protected SurfaceEntity(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; set; }
     }
 
-    /// <summary>A terrain surface held as a triangulated model.</summary>
+    /// <summary>A terrain surface (nothing reads its name or model back, so neither is kept).</summary>
     public class DTMEntity : SurfaceEntity
     {
         public DTMEntity(string name, DTM dtm)
-            : base(name)
         {
-            DTM = dtm;
         }
-
-        public DTM DTM { get; }
     }
 
     /// <summary>
