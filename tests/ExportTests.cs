@@ -22,8 +22,7 @@ namespace LORDEVEL.PublicFunc.Tests
 
         static LinearEntity2dInPlan Road(TestHost host, bool breaks = true, bool profile = true)
         {
-            var path = new FilePath { roadName = "A1", pmPath = host.Write("src.ICD", ImportTests.ICD), dlPath = breaks ? host.Write("src.DL", DL2) : null, zdPath = profile ? host.Write("src.SQX", SQX2) : null };
-            return ImportPMX.ImportPMXToPC(path, host.Model, host.FeatureFactory, host.ObjectSpace, LORDEVELRoadEnum1.EICAD, host.PlanSpace);
+            return host.ImportEICAD("A1", ImportTests.ICD, breaks ? DL2 : null, profile ? SQX2 : null);
         }
 
         /// <summary>Writes plan, breaks and profile to the paths that getFilePathList gives for the format, in a folder of their own.</summary>
@@ -40,8 +39,7 @@ namespace LORDEVEL.PublicFunc.Tests
 
         static LinearEntity2dInPlan Import(TestHost host, LORDEVELRoadEnum1 type, string pm, string dl, string zd)
         {
-            var path = new FilePath { roadName = "B1", pmPath = pm, dlPath = dl, zdPath = zd, dpfPath = pm };
-            return ImportPMX.ImportPMXToPC(path, host.Model, host.FeatureFactory, host.ObjectSpace, type, host.PlanSpace);
+            return host.Import(new FilePath { roadName = "B1", pmPath = pm, dlPath = dl, zdPath = zd, dpfPath = pm }, type);
         }
 
         static string[] Lines(string path) { return File.ReadAllLines(path); }
@@ -235,15 +233,20 @@ namespace LORDEVEL.PublicFunc.Tests
                 new SaveResult(new List<string> { "1000 100", "1100 102 2000" }, SaveResult.FileType.SQX, f).SaveFunction();
                 Assert.Equal(new[] { "1000 100", "1100 102 2000" }, Lines(f));
                 new SaveResult(new List<string> { "x" }, SaveResult.FileType.DL, "").SaveFunction();
-                Assert.Equal(1, Directory.GetFiles(host.Dir).Length);
+                Assert.Single(Directory.GetFiles(host.Dir));
             }
         }
 
         [Fact]
-        public void BMRoute_data_exported_from_an_alignment_creates_the_same_route()
+        public void BMRoute_lists_create_the_route_and_an_alignment_gives_back_lists_that_create_it_again()
         {
             using (var host = new TestHost())
             {
+                // From hand-written lists: ImportTests' alignment, its break named by the letter of the post station.
+                LinearEntity2dInPlan built = ImportTests.CreateRoute(host, "C1", 100);
+                ImportTests.AssertAlignment(built, 2);
+                Assert.Equal("B", built.StationingEntity.GetStationEquation(0).Name);
+
                 var road = Road(host);
                 ExportBMRoute_Data.GetExportBMRoute_Data(road, host.ObjectSpace, out BMRoute_Data rr, out List<BMRoute_JDData> jd, out List<BMRoute_DlData> dl, out List<BMRoute_SlopeData> slope);
                 Assert.Equal("R", Assert.Single(jd)._curve_dir);

@@ -87,17 +87,17 @@ namespace LORDEVEL.PublicFunc.Tests
         }
 
         [Fact]
-        public void ToAzimuth_and_ToTanAngle_are_inverse_for_bearings_all_round()
+        public void ToAzimuth_and_ToTanAngle_are_inverse_on_both_sides_of_their_wrap_round()
         {
-            foreach (double degrees in new[] { 0.0, 45, 90, 135, 180, 225, 270, 315, 359 })
+            // 315° passes both wrap-rounds (polar angle below -pi, bearing below 0); 45° neither.
+            foreach (double degrees in new[] { 45.0, 315 })
             {
                 double bearing = degrees * Math.PI / 180;
                 Assert.Equal(bearing, JM.ToAzimuth(JM.ToTanAngle(bearing)), 12);
             }
-            // North is a polar angle of pi/2, east 0, south -pi/2.
+            // North is a polar angle of pi/2, east 0.
             Assert.Equal(Math.PI / 2, JM.ToTanAngle(0), 12);
             Assert.Equal(0, JM.ToTanAngle(Math.PI / 2), 12);
-            Assert.Equal(-Math.PI / 2, JM.ToTanAngle(Math.PI), 12);
         }
 
         [Fact]

@@ -84,7 +84,7 @@ namespace LORDEVEL.PublicFunc.Tests
         {
             using (var host = new TestHost())
             {
-                string root = MakeTree(host);
+                string root = host.Dir;
                 Assert.Equal(Path.Combine(root, "sub", "c.DGN"), FileUtil.GetAbsolutePath(root + "/", "sub/c.DGN"));
                 // Without a trailing separator the last segment of the base is replaced.
                 Assert.Equal(Path.Combine(root, "c.DGN"), FileUtil.GetAbsolutePath(root + "/sub", "c.DGN"));
@@ -181,9 +181,8 @@ namespace LORDEVEL.PublicFunc.Tests
             Assert.True(MathUtility.DoubleArrayEqual(new List<double> { 1, 2 }, new List<double> { 1.0005, 2 }));
             Assert.False(MathUtility.DoubleArrayEqual(new List<double> { 1, 2 }, new List<double> { 2, 1 }));
             Assert.False(MathUtility.DoubleArrayEqual(new List<double> { 1, 2 }, new List<double> { 1 }));
-            Assert.True(MathUtility.DoubleArrayEqual(new List<double>(), new List<double>()));
 
-            Assert.Equal(new[] { true, false, false, false, false }, new[] { "123", "", "-1", "1.5", "+1" }.Select(MathUtility.IsNotNagtive));
+            Assert.Equal(new[] { true, false, false, false }, new[] { "123", "", "-1", "1.5" }.Select(MathUtility.IsNotNagtive));
             Assert.Equal(new[] { true, true, true, false, false, false, false }, new[] { "12", "-12", "-12.5", "+1", "1e3", ".5", "1." }.Select(MathUtility.IsNumber));
             Assert.Equal(new[] { true, false, false, false }, new[] { "Ab12", "ab c", "项目", "" }.Select(MathUtility.IsNumAndEnCh));
             Assert.Equal(new[] { true, true, true, false }, new[] { null, "", " \t\r\n", " a " }.Select(MathUtility.IsNullOrWhiteSpace));

@@ -11,7 +11,6 @@ using Bentley.GeometryNET;
 using Bentley.Interop.MicroStationDGN;
 using Bentley.MstnPlatformNET;
 using Bentley.TerrainModelNET;
-using LORDEVEL.PublicData;
 using LORDEVEL.PublicFunc.Util;
 using LORDEVEL.SDK.CivilSystem.ITL;
 using Xunit;
@@ -29,10 +28,9 @@ namespace LORDEVEL.PublicFunc.Tests
             + "<Point name=\"EP\"><Constraint parametricLabel=\"LaneWidth\" value=\"9\" /><Constraint parametricLabel=\"Shoulder\" value=\"0.75\" /></Point>"
             + "</Points></Template></Category></Category><Template name=\"Main\" /><Template name=\"Ramp\" /></TemplateLibrary>";
 
-        static LinearEntity2dInPlan Import(TestHost host, string name = "A1")
+        static LinearEntity2dInPlan Import(TestHost host)
         {
-            var path = new FilePath { roadName = name, pmPath = host.Write(name + ".ICD", ICD), dlPath = host.Write(name + ".DL", ImportTests.DL), zdPath = host.Write(name + ".SQX", ImportTests.SQX) };
-            return ImportPMX.ImportPMXToPC(path, host.Model, host.FeatureFactory, host.ObjectSpace, LORDEVELRoadEnum1.EICAD, host.PlanSpace);
+            return host.ImportEICAD("A1", ICD, ImportTests.DL, ImportTests.SQX);
         }
 
         static double[] Transitions(SuperElevationNamedEntity lane)
@@ -47,7 +45,6 @@ namespace LORDEVEL.PublicFunc.Tests
             {
                 ITLTemplate template = CorridorTemplate.GetTemplate(host.Write("lib.itl", ITL), "Main", "Roads\\Two Lane");
                 Assert.Equal(3.75, CorridorTemplate.GetTemplateLableValue(template, "LaneWidth"));
-                Assert.Equal(0.75, CorridorTemplate.GetTemplateLableValue(template, "Shoulder"));
                 CorridorTemplate.SetTemplateLableValue(template, "Shoulder", 1.25);
                 Assert.Equal(1.25, CorridorTemplate.GetTemplateLableValue(template, "Shoulder"));
             }

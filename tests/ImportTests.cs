@@ -39,27 +39,10 @@ namespace LORDEVEL.PublicFunc.Tests
         {
             using (var host = new TestHost())
             {
-                var path = new FilePath { roadName = "A1", pmPath = host.Write("a.ICD", ICD), dlPath = host.Write("a.DL", DL), zdPath = host.Write("a.SQX", SQX) };
-                LinearEntity2dInPlan road = ImportPMX.ImportPMXToPC(path, host.Model, host.FeatureFactory, host.ObjectSpace, LORDEVELRoadEnum1.EICAD, host.PlanSpace);
-
-                LinearElement[] elements = road.BaseGeometry.GetSubLinearElements();
-                Assert.Equal(new[] { 100.0, 50, 80, 50, 100 }, elements.Select(e => Math.Round(e.Length, 3)));
-                Assert.IsType<Line>(elements[0]);
-                Assert.IsAssignableFrom<Spiral>(elements[1]);
-                Assert.Equal(300, ((CircularArc)elements[2]).Radius, 3);
-                Assert.True(((CircularArc)elements[2]).SweepAngle < 0);
-                Assert.Equal(3314.518, road.BaseGeometry.EndPoint.Coordinates.X, 3);
-                Assert.Equal(5201.034, road.BaseGeometry.EndPoint.Coordinates.Y, 3);
-
-                Assert.Equal(1000, road.StationingEntity.StartStation, 6);
+                LinearEntity2dInPlan road = host.ImportEICAD("A1", ICD, DL, SQX);
+                AssertAlignment(road, 3);
                 // LordevelDl puts an equation carrying the start station at distance 0 before the break.
                 Assert.Equal(2, road.StationingEntity.StationEquationCount);
-                Assert.Equal(200, road.StationingEntity.GetStationEquation(1).AbsoluteStation, 6);
-                Assert.Equal(1190, road.StationingEntity.GetStationEquation(1).EquivalentStation, 6);
-
-                // 1250 after the break is 260 m along; the grade from 1100 (102.0) falls 1.5 m over 160 m.
-                Assert.Equal(102.0 - 1.5 * 110 / 160, road.ActiveProfileGeometry.GetYAtX(210), 1);
-                Assert.Equal(101.7, road.ActiveProfileGeometry.GetYAtX(380), 6);
             }
         }
 
@@ -69,7 +52,7 @@ namespace LORDEVEL.PublicFunc.Tests
             using (var host = new TestHost())
             {
                 var path = new FilePath { roadName = "A1", pmPath = host.Write("a.pmx", BMPmx), dlPath = host.Write("a.dl", BMDl), zdPath = host.Write("a.zdm", BMZdm) };
-                AssertAlignment(Import(host, path, LORDEVELRoadEnum1.BM), 3);
+                AssertAlignment(host.Import(path, LORDEVELRoadEnum1.BM), 3);
             }
         }
 
@@ -84,7 +67,7 @@ namespace LORDEVEL.PublicFunc.Tests
                     + "|1280|1.218731497|5166.550332|3220.652168|9999|9999|100|右|\n|1380|1.218731497|5201.034004|3314.518436|\n"
                     + "1\n|1200|1190|\n4\n|1000|100|\n|1100|102|2000|\n|1250(2)|100.5|2000|\n|1370(2)|101.7|\n";
                 File.WriteAllText(host.PathOf("a.txt"), dpf, Encoding.GetEncoding("GB2312"));
-                AssertAlignment(Import(host, new FilePath { roadName = "A1", dpfPath = host.PathOf("a.txt") }, LORDEVELRoadEnum1.DICAD), 3);
+                AssertAlignment(host.Import(new FilePath { roadName = "A1", dpfPath = host.PathOf("a.txt") }, LORDEVELRoadEnum1.DICAD), 3);
             }
         }
 
@@ -94,7 +77,7 @@ namespace LORDEVEL.PublicFunc.Tests
             using (var host = new TestHost())
             {
                 var path = new FilePath { roadName = "A1", pmPath = host.Write("a.pm", HintPm), dlPath = host.Write("a.prj", Prj("A1", 102, "1=1200=1190")), zdPath = host.Write("a.zdm", HintZdm) };
-                AssertAlignment(Import(host, path, LORDEVELRoadEnum1.HintCAD), 3);
+                AssertAlignment(host.Import(path, LORDEVELRoadEnum1.HintCAD), 3);
             }
         }
 
@@ -106,7 +89,7 @@ namespace LORDEVEL.PublicFunc.Tests
                 string pm = Book(host, "pm.xlsx", "直曲表", "\n\n\n\n\n\nQD\t5000\t3000\tK1+000\nJD1\t" + JD + "\tK1+191.107\t\t300\t50\t122.474487\t91.107243\t180\t7.537618\nZD\t" + END);
                 string dl = Book(host, "dl.xlsx", "断链方程表", "断链前\t断链后\n\n1200\t1190");
                 string zd = Book(host, "zd.xlsx", "纵坡竖曲线表", "\n\n\n\n1\tAK1+000\t100\t0\n2\tAK1+100\t102\t2000\n3\tBK1+250\t100.5\t2000\n4\tBK1+370\t101.7\t0");
-                AssertAlignment(Import(host, new FilePath { roadName = "A1", pmPath = pm, dlPath = dl, zdPath = zd }, LORDEVELRoadEnum1.HintCAD), 2);
+                AssertAlignment(host.Import(new FilePath { roadName = "A1", pmPath = pm, dlPath = dl, zdPath = zd }, LORDEVELRoadEnum1.HintCAD), 2);
             }
         }
 
@@ -116,7 +99,7 @@ namespace LORDEVEL.PublicFunc.Tests
             using (var host = new TestHost())
             {
                 // The gradient table's stations are read as chainage from the start, without the breaks.
-                AssertAlignment(Import(host, TSCDYFiles(host, false), LORDEVELRoadEnum1.TSCDY), 2);
+                AssertAlignment(host.Import(TSCDYFiles(host, false), LORDEVELRoadEnum1.TSCDY), 2);
             }
         }
 
@@ -134,7 +117,7 @@ namespace LORDEVEL.PublicFunc.Tests
                     + "3220.652168\t5166.550332\t0.352065\t0\t3314.518436\t5201.034004\t0.352065\t0\t100\t0\t1280\t1\t1\n**PLAN END**\n"
                     + "**Chainscission**\n1\n1200\t1190\n**Chainscission END**\n"
                     + "**VERT**\n4\n1\t1000\t100\t0\n2\t1100\t102\t2000\n3\t1250\t100.5\t2000\n4\t1370\t101.7\t0\n**VERT END**\n";
-                AssertAlignment(Import(host, new FilePath { roadName = "A1", dpfPath = host.Write("a.brf", brf) }, LORDEVELRoadEnum1.JinSiLu), 3);
+                AssertAlignment(host.Import(new FilePath { roadName = "A1", dpfPath = host.Write("a.brf", brf) }, LORDEVELRoadEnum1.JinSiLu), 3);
             }
         }
 
@@ -184,32 +167,21 @@ namespace LORDEVEL.PublicFunc.Tests
         }
 
         [Fact]
-        public void BMRoute_CreateRoute_builds_the_route_from_intersection_point_break_and_slope_lists()
-        {
-            using (var host = new TestHost())
-            {
-                LinearEntity2dInPlan road = CreateRoute(host, "A1", 100);
-                AssertAlignment(road, 2);
-                Assert.Equal("B", road.StationingEntity.GetStationEquation(0).Name);
-            }
-        }
-
-        [Fact]
         public void Importers_return_null_with_a_message_for_an_empty_road_name_or_plan_path_and_keep_the_alignment_when_ruling()
         {
             using (var host = new TestHost())
             {
                 foreach (LORDEVELRoadEnum1 type in Enum.GetValues(typeof(LORDEVELRoadEnum1)))
                 {
-                    Assert.Null(Import(host, new FilePath { roadName = "", pmPath = "x", dpfPath = "x" }, type));
-                    Assert.Null(Import(host, new FilePath { roadName = "A1", pmPath = "", dpfPath = "" }, type));
+                    Assert.Null(host.Import(new FilePath { roadName = "", pmPath = "x", dpfPath = "x" }, type));
+                    Assert.Null(host.Import(new FilePath { roadName = "A1", pmPath = "", dpfPath = "" }, type));
                 }
                 Assert.Equal(12, host.MessagesClosed);
-                Assert.Null(Import(host, new FilePath { roadName = "A1" }, (LORDEVELRoadEnum1)99));
+                Assert.Null(host.Import(new FilePath { roadName = "A1" }, (LORDEVELRoadEnum1)99));
 
                 // With IsApplyRules the snapshot, rule and compare calls run and leave the imported alignment as it was.
                 var path = new FilePath { roadName = "R", pmPath = host.Write("a.pmx", BMPmx), dlPath = host.Write("a.dl", BMDl), zdPath = host.Write("a.zdm", BMZdm), IsApplyRules = true };
-                AssertAlignment(Import(host, path, LORDEVELRoadEnum1.BM), 3);
+                AssertAlignment(host.Import(path, LORDEVELRoadEnum1.BM), 3);
             }
         }
 
@@ -223,14 +195,13 @@ namespace LORDEVEL.PublicFunc.Tests
                 string dl = ";;来向桩号 去向桩号\n0\n# comment\nDL 1300 1290\n1200 1190 ; break\n1 2 3\n1370\n";
                 string zd = "1 1000 100 0\n# 1050 0 0\n2 A1100 102 2000 # crest\n3 B1250 100.5 2000\n4 B1370 101.7 0\n";
                 var bm = new FilePath { roadName = "BM", pmPath = host.Write("a.pmx", BMPmx), dlPath = host.Write("a.dl", dl), zdPath = host.Write("a.zdm", zd) };
-                AssertAlignment(Import(host, bm, LORDEVELRoadEnum1.BM), 3);
+                AssertAlignment(host.Import(bm, LORDEVELRoadEnum1.BM), 3);
 
                 // EICAD: header lines not starting with a digit and '//' lines are skipped.
-                var ei = new FilePath { roadName = "EI", pmPath = host.Write("a.ICD", "ICD plan\n" + ICD), dlPath = host.Write("a.DL", "// before after\n" + DL), zdPath = host.Write("a.SQX", SQX) };
-                AssertAlignment(Import(host, ei, LORDEVELRoadEnum1.EICAD), 3);
+                AssertAlignment(host.ImportEICAD("EI", "ICD plan\n" + ICD, "// before after\n" + DL, SQX), 3);
 
                 // TSCDY with Nei: the break stations sit one column to the right, after a number.
-                AssertAlignment(Import(host, TSCDYFiles(host, true), LORDEVELRoadEnum1.TSCDY), 2);
+                AssertAlignment(host.Import(TSCDYFiles(host, true), LORDEVELRoadEnum1.TSCDY), 2);
             }
         }
 
@@ -270,11 +241,6 @@ namespace LORDEVEL.PublicFunc.Tests
             return "[项目设置]\n201项目名=" + name + "\n202项目类型=" + type + "\n[断链]\n" + breaks + "\n";
         }
 
-        static LinearEntity2dInPlan Import(TestHost host, FilePath path, LORDEVELRoadEnum1 type)
-        {
-            return ImportPMX.ImportPMXToPC(path, host.Model, host.FeatureFactory, host.ObjectSpace, type, host.PlanSpace);
-        }
-
         static FilePath TSCDYFiles(TestHost host, bool nei)
         {
             string pm = Book(host, "ts.xlsx", "平曲线表", "\n\n\n\nQD\t5000\t3000\t\t\t\tK1+000\nJD1\t" + JD + "\t\t\t\tK1+191.107\t\t\t\t\t\t300\t50\t50\t91.107243\t91.107243\t7.537618\t180\n终点\t" + END + "\t\t\t\tK1+370");
@@ -283,7 +249,7 @@ namespace LORDEVEL.PublicFunc.Tests
             return new FilePath { roadName = "A1", pmPath = pm, dlPath = dl, zdPath = zd, Nei = nei };
         }
 
-        static LinearEntity2dInPlan CreateRoute(TestHost host, string name, double lastLength)
+        internal static LinearEntity2dInPlan CreateRoute(TestHost host, string name, double lastLength)
         {
             var route = new BMRoute_Data(name, "1000", 100) { StartX = 3000, StartY = 5000, LastLength = lastLength };
             var jd = new List<BMRoute_JDData> { new BMRoute_JDData { _jd_no = 1, _jd_x = 3135.133228, _jd_y = 5135.133228, _curve_dir = "R", _pre_trans_len = 50, _circular_radius = 300, _circular_len = 80, _post_trans_len = 50 } };
@@ -298,7 +264,7 @@ namespace LORDEVEL.PublicFunc.Tests
         }
 
         /// <summary>The alignment the class comment describes, to the given number of decimals.</summary>
-        static void AssertAlignment(LinearEntity2dInPlan road, int digits)
+        internal static void AssertAlignment(LinearEntity2dInPlan road, int digits)
         {
             Assert.NotNull(road);
             LinearElement[] e = road.BaseGeometry.GetSubLinearElements();
@@ -323,7 +289,7 @@ namespace LORDEVEL.PublicFunc.Tests
             Assert.Equal(102 - 0.21572, profile.GetYAtX(100), 2);
             Assert.Equal(102 - 0.009375 * 110, profile.GetYAtX(210), 3);
             Assert.Equal(100.5 + 0.09385, profile.GetYAtX(260), 2);
-            Assert.Equal(101.7, profile.GetYAtX(380), 3);
+            Assert.Equal(101.7, profile.GetYAtX(380), 6);
         }
 
         /// <summary>Writes a workbook of the given sheets: name, then rows split by '\n' and cells by '\t'.</summary>

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Bentley.CifNET.GeometryModel;
 using Bentley.CifNET.Model;
 using Bentley.CifNET.Objects;
+using LORDEVEL.PublicData;
 
 namespace LORDEVEL.PublicFunc.Tests
 {
@@ -51,6 +52,19 @@ namespace LORDEVEL.PublicFunc.Tests
         public string PathOf(string name)
         {
             return Path.Combine(Dir, name);
+        }
+
+        /// <summary>Imports an alignment through ImportPMX, the library's entry for jobs 1-6.</summary>
+        public LinearEntity2dInPlan Import(FilePath path, LORDEVELRoadEnum1 type)
+        {
+            return ImportPMX.ImportPMXToPC(path, Model, FeatureFactory, ObjectSpace, type, PlanSpace);
+        }
+
+        /// <summary>Writes EICAD plan, breaks and profile texts (null for none) as name.ICD, .DL, .SQX and imports them.</summary>
+        public LinearEntity2dInPlan ImportEICAD(string name, string icd, string dl, string sqx)
+        {
+            var path = new FilePath { roadName = name, pmPath = Write(name + ".ICD", icd), dlPath = dl == null ? null : Write(name + ".DL", dl), zdPath = sqx == null ? null : Write(name + ".SQX", sqx) };
+            return Import(path, LORDEVELRoadEnum1.EICAD);
         }
 
         public void Dispose()
