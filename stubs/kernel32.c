@@ -71,11 +71,27 @@ static char *convert(const char *to, const char *from, const char *src, size_t n
     return out;
 }
 
+/* Opens the file with its backslashes read as slashes, as Windows callers write paths. */
+static FILE *open_path(const char *path, const char *mode)
+{
+    char *name = strdup(path);
+    for (char *c = name; *c; c++)
+    {
+        if (*c == '\\')
+        {
+            *c = '/';
+        }
+    }
+    FILE *fp = fopen(name, mode);
+    free(name);
+    return fp;
+}
+
 /* Reads the file; a missing file reads as empty. Returns 0 when it cannot be decoded. */
 static int ini_load(const char *path, IniFile *f)
 {
     memset(f, 0, sizeof(*f));
-    FILE *fp = path ? fopen(path, "rb") : NULL;
+    FILE *fp = path ? open_path(path, "rb") : NULL;
     char *raw = NULL;
     size_t n = 0;
     if (fp)
@@ -406,7 +422,7 @@ int64_t WritePrivateProfileString(const char *section, const char *key, const ch
             return 0;
         }
     }
-    FILE *fp = fopen(path, "wb");
+    FILE *fp = open_path(path, "wb");
     int ok = fp != NULL;
     if (ok)
     {

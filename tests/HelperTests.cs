@@ -102,7 +102,8 @@ namespace LORDEVEL.PublicFunc.Tests
         {
             using (var host = new TestHost())
             {
-                var ini = new IniUtil(host.PathOf("主线.prj"));
+                // A Windows path, as callers write it.
+                var ini = new IniUtil(host.Dir + "\\主线.prj");
                 Assert.NotEqual(0, ini.WritePrivateProfileString("项目设置", "201项目名", "主线A"));
                 Assert.NotEqual(0, ini.WritePrivateProfileString("项目设置", "202项目类型", "102"));
                 Assert.NotEqual(0, ini.WritePrivateProfileString("断链", "1", "1200=1190"));
@@ -113,6 +114,7 @@ namespace LORDEVEL.PublicFunc.Tests
                 Assert.Equal(new[] { "项目设置", "断链" }, ini.ReadSections());
                 Assert.Equal(new Dictionary<string, string> { { "201项目名", "主线B" }, { "202项目类型", "102" } }, ini.ReadKeys("项目设置"));
                 Assert.Equal(new Dictionary<string, string> { { "1", "1200=1190" } }, ini.ReadKeys("断链"));
+                Assert.True(File.Exists(host.PathOf("主线.prj")));
             }
         }
 
@@ -124,7 +126,7 @@ namespace LORDEVEL.PublicFunc.Tests
                 // As a Windows program writes it: GBK with CRLF, a key repeated in 断链.
                 string path = host.PathOf("a.prj");
                 File.WriteAllBytes(path, Encoding.GetEncoding("GB18030").GetBytes("[项目设置]\r\n201项目名=匝道\r\n[断链]\r\n1=1200=1190\r\n1=1300=1290\r\n"));
-                var ini = new IniUtil(path);
+                var ini = new IniUtil(host.Dir + "\\a.prj");
                 Assert.Equal(new[] { "项目设置", "断链" }, ini.ReadSections());
                 Assert.Equal(new Dictionary<string, string> { { "1", "1200=1190" } }, ini.ReadKeys("断链"));
 

@@ -93,7 +93,8 @@ namespace LORDEVEL.PublicFunc.Tests
                 Assert.Equal(new[] { "LaneWidth 50-150 3.75-4.5", "Shoulder 50-150 0.75-1" }, corridor.BaseRule.ParametricConstraints.Select(
                     c => $"{c.Label} {c.Range.StartDistance.Value}-{c.Range.EndDistance.Value} {c.StartValue}-{c.StopValue}"));
 
-                Assert.Equal("C2", CorridorUtil.GetNextAvailableBridgeName("C", host.Model));
+                CorridorUtil.CreateCorridor("A1", "Bridge1", 150, 200, itl, "Main", host.Model, host.ObjectSpace);
+                Assert.Equal("Bridge2", CorridorUtil.GetNextAvailableBridgeName("Bridge", host.Model));
             }
         }
 
@@ -234,7 +235,7 @@ namespace LORDEVEL.PublicFunc.Tests
             Assert.Equal("/lib/signs.cel Stop", cell.CellLibraryPath + " " + cell.CellName);
             Assert.Equal(DPoint3d.FromXYZ(3000, 5000, 12), cell.Origin);
             Assert.Equal(DMatrix3d.FromRows(DVector3d.FromXYZ(0, 1, 0), DVector3d.FromXYZ(-1, 0, 0), DVector3d.FromXYZ(0, 0, 1)), cell.Rotation);
-            Assert.Equal(DPoint3d.FromXYZ(1, 1, 1), cell.Scale);
+            Assert.Equal(DPoint3d.FromXYZ(2, 2, 2), cell.Scale);
         }
 
         [Fact]

@@ -172,15 +172,16 @@ namespace LORDEVEL.PublicFunc.Util
             if (corridorSet != null)
             {
                 int id = 1;
-                // Corridors are walked in set order against prefix1, prefix2 and so on, and the
-                // first name that does not match is returned. Example: with corridors "B1" and
-                // "B2" and prefix "B", the result is "B3".
+                List<string> names = new List<string>();
                 foreach (Bentley.CifNET.GeometryModel.RoadwayDesigner.Corridor c in corridorSet.Corridors)
                 {
-                    if (string.Compare(c.Name, nextName, StringComparison.Ordinal) != 0)
-                    {
-                        return nextName;
-                    }
+                    names.Add(c.Name);
+                }
+                // prefix1, prefix2 and so on are tried in turn, and the first name that no corridor
+                // has is returned. Example: with corridors "C1" and "Bridge1" and prefix "Bridge",
+                // the result is "Bridge2".
+                while (names.Contains(nextName))
+                {
                     id++;
                     nextName = prefix + id.ToString();
                 }

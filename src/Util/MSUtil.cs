@@ -39,7 +39,7 @@ namespace LORDEVEL.PublicFunc.Util
         /// <param name="model">参考模型</param>
         public static void PalceCellFromOtherDgn(string cellName, Point3d origin, double scale, Matrix3d rot, ModelReference model)
         {
-            // This scale point is built but not passed on; the cell below is placed at unit scale.
+            // The scale point that the cell below is placed with.
             Point3d point3D = msApp.Point3dFromXYZ(scale, scale, scale);//比例
 
 
@@ -52,7 +52,7 @@ namespace LORDEVEL.PublicFunc.Util
                 cellName,
                 DPoint3d.FromXYZ(origin.X, origin.Y, origin.Z),
                 matrix,
-                DPoint3d.FromXYZ(1, 1, 1));
+                DPoint3d.FromXYZ(point3D.X, point3D.Y, point3D.Z));
             editHandle.AddToModel();
         }
     }

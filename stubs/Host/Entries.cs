@@ -148,6 +148,6 @@ namespace Bentley.CifNET.GeometryModel.ContentManagement
     /// </summary>
     public class LinearGeometryAspect
     {
-        public string PlanTemplatePath { get; set; }
+        public string PlanTemplatePath { get; }
     }
 }

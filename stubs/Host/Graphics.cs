@@ -53,13 +53,13 @@ namespace Bentley.CifNET.Graphics
     /// <summary>Colour, and so on, of an element.</summary>
     public class Symbology
     {
-        public uint Color { get; set; }
+        public uint Color { get; }
     }
 
     /// <summary>A level name with the symbology used on it.</summary>
     public class LevelSymbology
     {
-        public string Level { get; set; }
-        public Symbology Symbology { get; set; } = new Symbology();
+        public string Level { get; }
+        public Symbology Symbology { get; } = new Symbology();
     }
 }

@@ -93,22 +93,14 @@ namespace Bentley.DgnPlatformNET
         }
     }
 
-    /// <summary>A level's colour and the file whose colour table it refers to.</summary>
+    /// <summary>A level's colour and the file whose colour table it refers to (no level here is given one).</summary>
     public class LevelDefinitionColor
     {
-        private readonly DgnFile m_file;
-
-        internal LevelDefinitionColor(uint color, DgnFile file)
-        {
-            Color = color;
-            m_file = file;
-        }
-
         public uint Color { get; }
 
         public DgnFile GetDefinitionFile()
         {
-            return m_file;
+            return null;
         }
     }
 

@@ -254,18 +254,19 @@ namespace Bentley.CifNET.GeometryModel.RoadwayDesigner
             get { return Range.EndDistance.Value; }
         }
 
-        public string Description { get; set; }
-        public OptionEntry<PointControlMode> Mode { get; set; }
-        public PointControlType ControlType { get; set; }
+        // Set by the library and read by nothing, so not kept.
+        public string Description { set { } }
+        public OptionEntry<PointControlMode> Mode { set { } }
+        public PointControlType ControlType { set { } }
         public SuperElevation.SuperElevationNamedEntity Superelevation { get; set; }
         public string PointName { get; set; }
-        public LinearEntity ReferenceFeature { get; set; }
-        public bool UseAsSecondaryAlignment { get; set; }
+        public LinearEntity ReferenceFeature { set { } }
+        public bool UseAsSecondaryAlignment { set { } }
         public int Priority { get; set; }
-        public double HorizontalStartOffset { get; set; }
-        public double HorizontalStopOffset { get; set; }
-        public double VerticalStartOffset { get; set; }
-        public double VerticalStopOffset { get; set; }
+        public double HorizontalStartOffset { set { } }
+        public double HorizontalStopOffset { set { } }
+        public double VerticalStartOffset { set { } }
+        public double VerticalStopOffset { set { } }
         public string SuperelevationReferencePoint { get; set; }
     }
 

@@ -131,7 +131,7 @@ namespace Bentley.CifNET.GeometryModel.SuperElevation
     /// </summary>
     public class SuperElevationSettings
     {
-        public LinearGeometryAspect LinearGeometryAspect { get; set; } = new LinearGeometryAspect();
+        public LinearGeometryAspect LinearGeometryAspect { get; } = new LinearGeometryAspect();
     }
 
     /// <summary>

@@ -9,6 +9,6 @@ namespace Bentley.CifNET.GeometryModel.Tool
         public static GeometryCommand Settings { get; } = new GeometryCommand();
 
         /// <summary>Whether the commands make rules (keep the geometry tied to what it was built from).</summary>
-        public bool CommandRuleActivation { get; set; } = true;
+        public bool CommandRuleActivation { get; } = true;
     }
 }
