@@ -263,9 +263,9 @@ namespace LORDEVEL.PublicFunc
             static double GetDisFromSta(LinearEntity2dInPlan road, double absoluteS, int index)
             {
                 List<double> dis = GetDisFromStation(road, absoluteS);
-                if ((index) < dis.Count && dis.Count > 0)
+                if (dis.Count > 0)
                 {
-                    return dis[index];
+                    return dis[Math.Min(index, dis.Count - 1)];
                 }
                 else
                 {
@@ -335,17 +335,17 @@ namespace LORDEVEL.PublicFunc
                             // Station minus this offset is the distance: ahead station less the equation's distance.
                             double lastsXi = datals[i].NextStation - stationing.GetStationEquation(i).AbsoluteStation;
                             // The last equation has no upper bound, so any station at or after its
-                            // before-station is counted.
+                            // ahead station is counted.
                             if (i == count - 1) //最后一个断链之后的里程计算
                             {
-                                if ((DLSta >= datals[i].BeforeStation))
+                                if ((DLSta >= datals[i].NextStation))
                                 {
                                     disList.Add(DLSta - lastsXi);
                                 }
                             }
                             else
                             {
-                                if (DLSta >= datals[i].BeforeStation && DLSta <= datals[i + 1].BeforeStation)
+                                if (DLSta >= datals[i].NextStation && DLSta <= datals[i + 1].BeforeStation)
                                 {
                                     disList.Add(DLSta - lastsXi);
                                 }

@@ -8,6 +8,7 @@ using Bentley.CifNET.LinearGeometry;
 using LORDEVEL.PublicData;
 using LORDEVEL.PublicFunc.BMData;
 using LORDEVEL.PublicFunc.Toll;
+using LORDEVEL.PublicFunc.Util;
 using LORDEVEL.SDK.Tools.OpenXML;
 using Xunit;
 
@@ -138,17 +139,34 @@ namespace LORDEVEL.PublicFunc.Tests
             using (var host = new TestHost())
             {
                 var road = Road(host);
-                string f = host.PathOf("a.brf");
-                Assert.True(ExportPMX.ExportAlignmentToFile(f, road, LORDEVELRoadEnum1.JinSiLu, true));
-                Assert.True(ExportDL.ExportDLToFile(f, road, LORDEVELRoadEnum1.JinSiLu, true));
-                Assert.True(ExportZDM.ExportZDMToFile(f, road, LORDEVELRoadEnum1.JinSiLu, true));
+                string f = ExportJinSiLu(host, road, "a.brf");
                 string[] l = Lines(f);
                 Assert.Equal(new[] { "**PLAN**", "5" }, l.Take(2));
                 Assert.Equal("3107.023078\t5105.059867\t0.702065\t300.000000\t3174.230318\t5148.017414\t0.435398\t300.000000\t80.000000\t300.000000\t1149.99999988638\t1\t2", l[4]);
                 Assert.Equal(new[] { "**PLAN END**", "**Chainscission**", "3", "1000\t1000", "1200\t1190", "1300\t1310", "**Chainscission END**", "**VERT**", "4" }, l.Skip(7).Take(9));
                 Assert.Equal(new[] { "3\t1250.000000\t100.500000\t2000.000000", "4\t1380.000000\t101.700000\t0.000000", "**VERT END**" }, l.Skip(18));
                 AssertSame(road, Import(host, LORDEVELRoadEnum1.JinSiLu, f, null, null));
+
+                // A break that repeats stations (2900 = 2885): the grade point at the second 2890 is written "-2", and every grade point,
+                // before, between and after the breaks, reads back where it was.
+                road = host.Import(new FilePath { roadName = "A2", dpfPath = host.Write("b.brf", ImportTests.BrfBreaks) }, LORDEVELRoadEnum1.JinSiLu);
+                f = ExportJinSiLu(host, road, "c.brf");
+                Assert.Contains("4\t2890.000000-2\t352.975000\t2000.000000", Lines(f));
+                var pts = ProfileUtil.GetSolpeChangePts(road.ActiveProfileGeometry);
+                var back = ProfileUtil.GetSolpeChangePts(Import(host, LORDEVELRoadEnum1.JinSiLu, f, null, null).ActiveProfileGeometry);
+                Assert.Equal(pts.Count, back.Count);
+                for (int i = 0; i < pts.Count; i++)
+                    Assert.True(Math.Abs(pts[i].X - back[i].X) < 1e-3 && Math.Abs(pts[i].Y - back[i].Y) < 1e-3, "grade point " + pts[i].X + ": " + back[i].X + " " + back[i].Y);
             }
+        }
+
+        static string ExportJinSiLu(TestHost host, LinearEntity2dInPlan road, string name)
+        {
+            string f = host.PathOf(name);
+            Assert.True(ExportPMX.ExportAlignmentToFile(f, road, LORDEVELRoadEnum1.JinSiLu, true));
+            Assert.True(ExportDL.ExportDLToFile(f, road, LORDEVELRoadEnum1.JinSiLu, true));
+            Assert.True(ExportZDM.ExportZDMToFile(f, road, LORDEVELRoadEnum1.JinSiLu, true));
+            return f;
         }
 
         [Fact]

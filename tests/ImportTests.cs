@@ -31,6 +31,18 @@ namespace LORDEVEL.PublicFunc.Tests
         internal const string DL = "1200.000 1190.000\n";
         internal const string SQX = "1000.000 100.000\n1100.000 102.000 2000\n1250.000_2 100.500 2000\n1370.000_2 101.700\n";
 
+        // From E 3000 N 5000 at a bearing of 120° (polar 5.759587), station 2480.25: a line 120, a spiral 60, an arc R250 100,
+        // a spiral 60 and a line 150, turning left; breaks 2680.25 = 2700 (200 m along) and 2900 = 2885 (400 m along, which
+        // repeats 2885-2900); grade points at 0, 120, 260, 405 ("-2": the second 2890) and 490 m along.
+        internal const string BrfBreaks = "**PLAN**\n5\n"
+            + "3000\t5000\t5.759587\t0\t3103.923048\t4940\t5.759587\t0\t120\t0\t2480.25\t-1\t1\n"
+            + "3103.923048\t4940\t5.759587\t0\t3157.008564\t4912.119495\t5.879587\t250\t60\t122.474487\t2600.25\t-1\t3\n"
+            + "3157.008564\t4912.119495\t5.879587\t250\t3254.291499\t4892.034515\t6.279587\t250\t100\t250\t2660.25\t-1\t2\n"
+            + "3254.291499\t4892.034515\t6.279587\t250\t3314.078168\t4896.611492\t0.116401\t0\t60\t122.474487\t2780\t-1\t3\n"
+            + "3314.078168\t4896.611492\t0.116401\t0\t3463.063121\t4914.032273\t0.116401\t0\t150\t0\t2840\t-1\t1\n**PLAN END**\n"
+            + "**Chainscission**\n2\n2680.25\t2700\n2900\t2885\n**Chainscission END**\n"
+            + "**VERT**\n5\n1\t2480.25\t350\t0\n2\t2600.25\t353.6\t2500\n3\t2760\t350.8\t3000\n4\t2890-2\t352.975\t2000\n5\t2975\t352.55\t0\n**VERT END**\n";
+
         const string JD = "5135.133228\t3135.133228";
         const string END = "5201.034023\t3314.518466";
 
@@ -118,6 +130,10 @@ namespace LORDEVEL.PublicFunc.Tests
                     + "**Chainscission**\n1\n1200\t1190\n**Chainscission END**\n"
                     + "**VERT**\n4\n1\t1000\t100\t0\n2\t1100\t102\t2000\n3\t1250\t100.5\t2000\n4\t1370\t101.7\t0\n**VERT END**\n";
                 AssertAlignment(host.Import(new FilePath { roadName = "A1", dpfPath = host.Write("a.brf", brf) }, LORDEVELRoadEnum1.JinSiLu), 3);
+                // Two breaks, the second repeating stations: a "-2" row is the station's second place, and rows after it keep their stretch.
+                var road = host.Import(new FilePath { roadName = "A2", dpfPath = host.Write("b.brf", BrfBreaks) }, LORDEVELRoadEnum1.JinSiLu);
+                Assert.Equal(490, road.BaseGeometry.Length, 6);
+                Assert.Equal(new[] { 0, 120, 260, 405, 490.0 }, ProfileUtil.GetSolpeChangePts(road.ActiveProfileGeometry).Select(p => Math.Round(p.X, 6)));
             }
         }
 
