@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using Bentley.CifNET.GeometryModel;
 using Bentley.CifNET.LinearGeometry;
+using Bentley.GeometryNET;
 using LORDEVEL.PublicData;
 using LORDEVEL.PublicFunc.BMData;
 using LORDEVEL.PublicFunc.Toll;
@@ -220,6 +221,9 @@ namespace LORDEVEL.PublicFunc.Tests
                 Assert.Equal(new[] { "K1+0.00|AK1+70.65|直线|2.00%|70.65", "AK1+70.65|AK1+129.39|圆曲线||58.74|2000", "AK1+129.39|BK1+230.65|直线|-0.94%|111.26" }, zd.Skip(1).Take(3));
                 // Profile points are named by stretch as the plan table names them: 1100 lies before the first break.
                 Assert.Equal(new[] { "JD1|AK1+100.00|102|2000", "JD2|BK1+250.00|100.5|2000", "EP|CK1+380.00|101.7|0" }, Rows(host.PathOf("4.xlsx"), "纵断面交点数据").Skip(2));
+                // Spirals 60 in and 40 out: both 前 columns are the entry side, 后 the exit side.
+                ExportBMExcel.ExportPMXJDToExcel(host.PathOf("5.xlsx"), host.ImportEICAD("X", "2000.000\n4000.000,2000.000,2.094395102393\n1,150.000\n3,134.164079,300.000,-1\n2,300.000,120.000,-1\n4,109.544512,300.000,-1\n1,200.000\n0,0\n", null, null));
+                Assert.Equal(new[] { 60.0, 40, 116.968, 107.929 }, Rows(host.PathOf("5.xlsx"), "平面线交点数据表")[2].Split('|').Skip(7).Select(v => Math.Round(double.Parse(v), 3)));
             }
         }
 
@@ -272,6 +276,25 @@ namespace LORDEVEL.PublicFunc.Tests
                 Assert.Equal(new[] { 0.02, -0.009375, 0.01 }, slope.Select(s => Math.Round(s._slope, 6)));
                 rr.RoadName = "B1";
                 AssertSame(road, rr.CreateRoute(jd, dl, slope, host.Model, host.FeatureFactory, host.ObjectSpace, host.PlanSpace));
+
+                // Unequal spirals: a right turn (R400, 70/100/70), then 400 m on a left turn with entry 50, arc 80 and exit 30.
+                double b2 = Math.PI / 6 - 0.425;
+                var jd1 = new DPoint3d(10000 + 300 * Math.Cos(Math.PI / 6), 20150);
+                var jd2 = new DPoint3d(jd1.X + 400 * Math.Cos(b2), jd1.Y + 400 * Math.Sin(b2));
+                var two = new List<BMRoute_JDData>
+                {
+                    new BMRoute_JDData { _jd_no = 1, _jd_x = jd1.X, _jd_y = jd1.Y, _curve_dir = "R", _pre_trans_len = 70, _circular_radius = 400, _circular_len = 100, _post_trans_len = 70 },
+                    new BMRoute_JDData { _jd_no = 2, _jd_x = jd2.X, _jd_y = jd2.Y, _curve_dir = "L", _pre_trans_len = 50, _circular_radius = 300, _circular_len = 80, _post_trans_len = 30 },
+                };
+                var grade = new List<BMRoute_SlopeData> { new BMRoute_SlopeData { _no = 1, _station = "5400", _length = 400, _slope = 0.01 } };
+                var route = new BMRoute_Data("D1", "5000", 80) { StartX = 10000, StartY = 20000, LastLength = 150 }.CreateRoute(two, new List<BMRoute_DlData>(), grade, host.Model, host.FeatureFactory, host.ObjectSpace, host.PlanSpace);
+                Assert.Equal(new[] { 50.0, 80, 30 }, route.BaseGeometry.GetSubLinearElements().Skip(5).Take(3).Select(e => Math.Round(e.Length, 6)));
+                Assert.True(new DPoint3d(10856.708, 20297.643).DistanceXY(route.BaseGeometry.EndPoint.Coordinates) < 0.01);
+                ExportBMRoute_Data.GetExportBMRoute_Data(route, host.ObjectSpace, out rr, out jd, out dl, out slope);
+                Assert.Equal(new[] { 50.0, 30 }, new[] { jd[1]._pre_trans_len, jd[1]._post_trans_len }.Select(v => Math.Round(v, 6)));
+                Assert.True(jd2.DistanceXY(new DPoint3d(jd[1]._jd_x, jd[1]._jd_y)) < 1e-3);
+                rr.RoadName = "D2";
+                AssertSame(route, rr.CreateRoute(jd, dl, slope, host.Model, host.FeatureFactory, host.ObjectSpace, host.PlanSpace));
             }
         }
 

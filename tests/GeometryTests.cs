@@ -131,7 +131,7 @@ namespace LORDEVEL.PublicFunc.Tests
         [Fact]
         public void LordevelJD_creates_a_tangent_alignment_from_intersection_points_and_GetData_gives_them_back()
         {
-            // Start, a left turn of 40° (R400, spirals 80) and a right turn of 30° (R600, spirals 100), end.
+            // Start, a left turn of 40° (R400, spirals 80) and a right turn of 30° (R600, spirals 100 in and 60 out), end.
             DPoint3d p0 = new DPoint3d(1000, 2000);
             DPoint3d p1 = At(p0, 500, 0);
             DPoint3d p2 = At(p1, 600, 40);
@@ -140,13 +140,13 @@ namespace LORDEVEL.PublicFunc.Tests
             jd.AddData(new LordevelJD.JDImportData(p0, 0, 0, 0, 0));
             // The curve length is R·α plus half of both spirals.
             jd.AddData(new LordevelJD.JDImportData(p1, 400, 80, 80, 400 * 40 * Math.PI / 180 + 80));
-            jd.AddData(new LordevelJD.JDImportData(p2, 600, 100, 100, 600 * 30 * Math.PI / 180 + 100));
+            jd.AddData(new LordevelJD.JDImportData(p2, 600, 100, 60, 600 * 30 * Math.PI / 180 + 80));
             jd.AddData(new LordevelJD.JDImportData(p3, 0, 0, 0, 0));
             LinearElement[] subs = ((LinearComplex)jd.Create()).GetSubLinearElements();
 
             Assert.Equal(9, subs.Length);
             Assert.Equal(new[] { 400.0, 600 }, subs.OfType<CircularArc>().Select(a => a.Radius));
-            Assert.Equal(new[] { 80.0, 80, 100, 100 }, subs.OfType<Spiral>().Select(s => s.Length));
+            Assert.Equal(new[] { 80.0, 80, 100, 60 }, subs.OfType<Spiral>().Select(s => s.Length));
             AssertTangentChain(subs, 1e-5);
             AssertNear(p0, subs[0].StartPoint.Coordinates, 1e-9);
             AssertNear(p3, subs[8].EndPoint.Coordinates, 1e-6);
@@ -160,7 +160,8 @@ namespace LORDEVEL.PublicFunc.Tests
                 AssertNear(p2, data[2].pt, 1e-3);
                 AssertNear(p3, data[3].pt, 1e-6);
                 Assert.Equal(new[] { 400.0, 600 }, new[] { data[1].radius, data[2].radius });
-                Assert.Equal(new[] { 80.0, 80, 100, 100 }, new[] { data[1].backLegth, data[1].headLegth, data[2].backLegth, data[2].headLegth });
+                // GetData names the spiral before the arc headLegth and the one after it backLegth.
+                Assert.Equal(new[] { 80.0, 80, 60, 100 }, new[] { data[1].backLegth, data[1].headLegth, data[2].backLegth, data[2].headLegth });
                 Assert.Equal(40 * Math.PI / 180, data[1].α, 5);
                 Assert.Equal(-30 * Math.PI / 180, data[2].α, 5);
                 Assert.Equal(400 * 40 * Math.PI / 180 + 80, data[1].Length, 6);

@@ -76,7 +76,7 @@ namespace LORDEVEL.PublicFunc.BMData
             {
                 DPoint3d pt = new DPoint3d(item._jd_x, item._jd_y, 0);
                 double length = item._pre_trans_len + item._post_trans_len + item._circular_len;
-                LordevelJD.JDImportData data = new LordevelJD.JDImportData(pt, item._circular_radius, item._post_trans_len, item._pre_trans_len, length);
+                LordevelJD.JDImportData data = new LordevelJD.JDImportData(pt, item._circular_radius, item._pre_trans_len, item._post_trans_len, length);
                 lordevel_jd.AddData(data);
             }
             //获取是否需要添加终点

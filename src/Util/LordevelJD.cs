@@ -90,8 +90,8 @@ namespace LORDEVEL.PublicFunc.Util
                 double β2 = LordevelJD.Getβ(headL, r);
                 double arcL = L - backL - headL;
                 double α = LordevelJD.Getα(β1, β2, r,arcL);
-                backT = LordevelJD.GetT(r, p1, α, m1);
-                headT = LordevelJD.GetT(r, p2, α, m2);
+                backT = LordevelJD.GetT(r, p1, α, m1) + (p2 - p1) / Math.Sin(α);
+                headT = LordevelJD.GetT(r, p2, α, m2) - (p2 - p1) / Math.Sin(α);
                 this.Length = L;
                 this.backA = Math.Sqrt(r * backL);
                 this.headA = Math.Sqrt(r * headL);
