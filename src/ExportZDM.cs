@@ -295,10 +295,8 @@ namespace LORDEVEL.PublicFunc
                 double dis = 0;
                 int index = 0;
                 DLUtil.GetStationFromDis(planEntity, out dis, out index, item.X);
-                // Turns the chainage index into a single letter with 'A' - 2 + index (the index
-                // counts the start equation at distance 0), so 2 gives 'A' and 3 gives 'B'. Unlike
-                // Tostring, a high index runs past 'Z' into other characters, and 1 gives '@'.
-                string dislick = string.Format("{0}", (char)('A' - 2 + index));
+                // The index counts the start equation at distance 0, so the stretch letter is index - 1.
+                string dislick = Tostring(index - 1);
                 string fuhaos = "";
                 if (dis < 0) fuhaos = "-";
                 // Each row ends with fixed trailing fields appended after the radius, so every row

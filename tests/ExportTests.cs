@@ -126,11 +126,17 @@ namespace LORDEVEL.PublicFunc.Tests
                 Assert.Equal(new[] { ";;来向桩号      去向桩号", "1000         1000", "1200         1190", "1300         1310" }, Lines(p[1]));
                 string[] zdm = Lines(p[2]);
                 Assert.Equal(new[] { "HINTCAD5.83_ZDM_SHUJU", "     4" }, zdm.Take(2));
+                // The start point carries no stretch letter, as in the BM .zdm.
+                Assert.Equal("1000.000000\t100.000000\t0.000000\t     A0.000\t0.00000000", zdm[2]);
                 Assert.Equal("A1100.000000\t102.000000\t2000.000000\t     A0.000\t0.00000000", zdm[3]);
                 Assert.StartsWith("B1250.000000\t", zdm[4]);
                 // HintCAD reads its breaks from a project INI file, not from the .dl that its writer gives.
                 string prj = host.Write("b.prj", "[断链]\n1=1200=1190\n2=1300=1310\n");
                 AssertSame(road, Import(host, LORDEVELRoadEnum1.HintCAD, p[0], prj, p[2]));
+                // Nor does any point of a road without breaks.
+                string plain = host.PathOf("plain.ZDM");
+                Assert.True(ExportZDM.ExportZDMToFile(plain, host.ImportEICAD("A2", ImportTests.ICD, null, SQX2), LORDEVELRoadEnum1.HintCAD));
+                Assert.Equal(new[] { "1000.000000", "1100.000000", "1250.000000", "1380.000000" }, Lines(plain).Skip(2).Select(l => l.Split('\t')[0]));
             }
         }
 
@@ -219,11 +225,14 @@ namespace LORDEVEL.PublicFunc.Tests
                 Assert.Equal(300, double.Parse(jd[2].Split('|')[5]), 1e-6);
                 List<string> zd = Rows(host.PathOf("3.xlsx"), "纵断面曲线要素表");
                 Assert.Equal(new[] { "K1+0.00|AK1+70.65|直线|2.00%|70.65", "AK1+70.65|AK1+129.39|圆曲线||58.74|2000", "AK1+129.39|BK1+230.65|直线|-0.94%|111.26" }, zd.Skip(1).Take(3));
-                // Profile points are named by stretch as the plan table names them: 1100 lies before the first break.
-                Assert.Equal(new[] { "JD1|AK1+100.00|102|2000", "JD2|BK1+250.00|100.5|2000", "EP|CK1+380.00|101.7|0" }, Rows(host.PathOf("4.xlsx"), "纵断面交点数据").Skip(2));
+                // Profile points are named by stretch as the plan table names them: the start point has no letter, 1100 lies before the first break.
+                Assert.Equal(new[] { "BP|K1+0.00|100|0", "JD1|AK1+100.00|102|2000", "JD2|BK1+250.00|100.5|2000", "EP|CK1+380.00|101.7|0" }, Rows(host.PathOf("4.xlsx"), "纵断面交点数据").Skip(1));
+                // A road without breaks has no letters.
+                ExportBMExcel.ExportZDMJDToExcel(host.PathOf("5.xlsx"), host.ImportEICAD("A2", ImportTests.ICD, null, SQX2));
+                Assert.Equal(new[] { "K1+0.00", "K1+100.00", "K1+250.00", "K1+380.00" }, Rows(host.PathOf("5.xlsx"), "纵断面交点数据").Skip(1).Select(r => r.Split('|')[1]));
                 // Spirals 60 in and 40 out: both 前 columns are the entry side, 后 the exit side.
-                ExportBMExcel.ExportPMXJDToExcel(host.PathOf("5.xlsx"), host.ImportEICAD("X", "2000.000\n4000.000,2000.000,2.094395102393\n1,150.000\n3,134.164079,300.000,-1\n2,300.000,120.000,-1\n4,109.544512,300.000,-1\n1,200.000\n0,0\n", null, null));
-                Assert.Equal(new[] { 60.0, 40, 116.968, 107.929 }, Rows(host.PathOf("5.xlsx"), "平面线交点数据表")[2].Split('|').Skip(7).Select(v => Math.Round(double.Parse(v), 3)));
+                ExportBMExcel.ExportPMXJDToExcel(host.PathOf("6.xlsx"), host.ImportEICAD("X", "2000.000\n4000.000,2000.000,2.094395102393\n1,150.000\n3,134.164079,300.000,-1\n2,300.000,120.000,-1\n4,109.544512,300.000,-1\n1,200.000\n0,0\n", null, null));
+                Assert.Equal(new[] { 60.0, 40, 116.968, 107.929 }, Rows(host.PathOf("6.xlsx"), "平面线交点数据表")[2].Split('|').Skip(7).Select(v => Math.Round(double.Parse(v), 3)));
             }
         }
 

@@ -211,7 +211,7 @@ namespace LORDEVEL.PublicFunc.Tests
         }
 
         [Fact]
-        public void SetEquation_with_own_names_and_no_start_equation_keeps_the_names_and_stretch_numbers()
+        public void SetEquation_with_own_names_keeps_the_names_and_stretch_numbers_with_and_without_a_start_equation()
         {
             using (var host = new TestHost())
             {
@@ -227,6 +227,15 @@ namespace LORDEVEL.PublicFunc.Tests
                 // An unnamed equation gets its column letter.
                 DLUtil.SetDLStation2(host.ObjectSpace, road, new List<double> { 200, 510 }, new List<double> { 1190, 1520 }, new List<string> { "P", "" });
                 Assert.Equal(new[] { "P", "B" }, new LordevelDl(road).GetEquation().Select(d => d.NextStationPrex));
+
+                // With the start equation, the start stretch takes the first break's back name and comes first.
+                LinearEntity2dInPlan named = Road(host, "DN", 1000, new Line(new DPoint3d(0, 0), new DPoint3d(1000, 0)));
+                var dl = new LordevelDl(named, host.ObjectSpace);
+                dl.AddEquation(new LordevelDl.LordevelDlData(1300, 1280, "A1", "B1"));
+                dl.AddEquation(new LordevelDl.LordevelDlData(1700, 1750, "B1", "C1"));
+                dl.SetEquation(true, true);
+                Assert.Equal(new[] { "A1@0", "B1@300", "C1@720" }, new LordevelDl(named).GetEquation().Select(d => d.NextStationPrex + "@" + d.Dis));
+                Assert.Equal("B1K1+480.000", DLUtil.GetBreakSFromDis(named, 500));
             }
         }
 
@@ -287,6 +296,16 @@ namespace LORDEVEL.PublicFunc.Tests
             Assert.Equal(4, two.Count);
             AssertNear(pts[1], two[1].bianpo, 1e-9);
             Assert.Equal(0, two[1].radius);
+            using (var host = new TestHost())
+            {
+                // GetSolpeChangePts3 gives the sharp point its distance, where two grade lines meet and at a line-string vertex.
+                LinearEntity2dInPlan road = Road(host, "S", 1000, new Line(new DPoint3d(0, 0), new DPoint3d(800, 0)));
+                var space = LongSectionSpace.CreateInstance(host.ObjectSpace, road);
+                RoadUtil.SetProfileLinear(road, profile, space, host.FeatureFactory, host.ObjectSpace);
+                Assert.Equal(new[] { 0.0, 200, 500, 800 }, ProfileUtil.GetSolpeChangePts3(road).Select(d => Math.Round(d.Dis, 6)));
+                RoadUtil.SetProfileLinear(road, new ProfileLineString(new[] { pts[0], pts[1], pts[3] }), space, host.FeatureFactory, host.ObjectSpace);
+                Assert.Equal(new[] { 0.0, 200, 800 }, ProfileUtil.GetSolpeChangePts3(road).Select(d => d.Dis));
+            }
             // Two points give a single grade line.
             Assert.IsType<ProfileComplex>(ProfileUtil.CreateProFromSolpeChangePts(pts.Take(2).ToList()));
             Assert.Null(ProfileUtil.CreateProFromSolpeChangePts(pts.Take(1).ToList()));

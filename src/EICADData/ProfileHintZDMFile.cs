@@ -190,6 +190,7 @@ namespace LORDEVEL.PublicFunc.EICADData
                                     elevation = 0.0;
                                 }
 
+                                radioCurve = 0.0;
                                 if (!String.IsNullOrEmpty(newcell[3].CellValue))
                                 {
                                     radioCurve = double.Parse(newcell[3].CellValue.Trim());

@@ -374,7 +374,7 @@ namespace LORDEVEL.PublicFunc.Toll
                 }
                 // The chain number becomes a letter; it counts the start equation at distance 0,
                 // so 2 gives 'A' and 3 gives 'B', as the equation names of the other sheets.
-                stationPre = string.Format("{0}", (char)(63 + pre));
+                stationPre = ExportZDM.Tostring(pre - 1);
                 dr["里程"] = preStr + stationPre + "K" + System.Math.Abs(System.Math.Truncate(station / 1000)).ToString() + "+" + System.Math.Abs(station % 1000).ToString("F2");
                 // Elevation is rounded to three decimals; the radius is written as it is.
                 dr["高程"] = System.Math.Round(pt.Y,3);

@@ -105,9 +105,8 @@ namespace LORDEVEL.PublicFunc.Util
                 {
                     beforeStations.Insert(0, 0);
                     nextStations.Insert(0, sta);
-                    // This prefix is appended rather than inserted at 0, so from here on
-                    // prefixStrings no longer lines up index by index with the other two lists.
-                    prefixStrings.Add(m_datas[0].NextStationPrex);
+                    // The start stretch is named by the first equation's back prefix.
+                    prefixStrings.Insert(0, m_datas[0].BeforeStationPrex);
                 }
                 
             }

@@ -277,6 +277,7 @@ namespace LORDEVEL.PublicFunc.Util
                         item.BreakeStation = DLUtil.GetBreakSFromDis(load, item.bianpo.X);
                         item.StartBreakeStation = DLUtil.GetBreakSFromDis(load, item.start.X);
                         item.EndBreakeStation = DLUtil.GetBreakSFromDis(load, item.end.X);
+                        item.Dis = item.bianpo.X;
                         item.StartDis = item.start.X;
                         item.EndDis = item.end.X;
                         result.Add(item);
@@ -296,6 +297,7 @@ namespace LORDEVEL.PublicFunc.Util
                         pdSegment.BreakeStation = DLUtil.GetBreakSFromDis(load, pdSegment.bianpo.X);
                         pdSegment.StartBreakeStation = DLUtil.GetBreakSFromDis(load, pdSegment.start.X);
                         pdSegment.EndBreakeStation = DLUtil.GetBreakSFromDis(load, pdSegment.end.X);
+                        pdSegment.Dis = pdSegment.bianpo.X;
                         pdSegment.StartDis = pdSegment.start.X;
                         pdSegment.EndDis = pdSegment.end.X;
                         pdSegment.L = 0;
