@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using Bentley.CifNET.GeometryModel;
 using Bentley.CifNET.GeometryModel.RoadwayDesigner;
 using Bentley.CifNET.GeometryModel.SuperElevation;
+using Bentley.CifNET.LinearGeometry;
 using Bentley.CifNET.TerrainModel;
 using Bentley.DgnPlatformNET.Elements;
 using Bentley.GeometryNET;
@@ -221,6 +222,29 @@ namespace LORDEVEL.PublicFunc.Tests
                 var terrain = new DTMEntity("Ground", new DTM());
                 host.Model.ThreeDSpace.DefaultDTMEntity = terrain;
                 Assert.Same(terrain, DTMUtil.GetActiveDTM(host.Model));
+            }
+        }
+
+        [Fact]
+        public void DTMUtil_GetDTMProfielElement_drapes_the_alignment_on_the_terrain()
+        {
+            using (var host = new TestHost())
+            {
+                // Two triangles of the plane Z = 90 + 0.01 E over E 2900-3700, N 4900-5700.
+                DTM dtm = new DTM();
+                dtm.AddTriangle(new DPoint3d(2900, 4900, 119), new DPoint3d(3700, 4900, 127), new DPoint3d(3700, 5700, 127));
+                dtm.AddTriangle(new DPoint3d(2900, 4900, 119), new DPoint3d(3700, 5700, 127), new DPoint3d(2900, 5700, 119));
+                LinearElement road = host.ImportEICAD("G1", "0.000\n5000.000,3000.000,0.785398163397\n1,100.000\n3,122.474487,250.000,1\n2,250.000,90.000,1\n4,122.474487,250.000,1\n1,150.000\n0,0\n", null, null).BaseGeometry;
+                ProfileElement ground = DTMUtil.GetDTMProfielElement(dtm, road);
+                Assert.Equal(new[] { 0, 120, 460, 123.998 }, new[] { ground.StartPoint.Coordinates.X, ground.StartPoint.Coordinates.Y, ground.EndPoint.Coordinates.X, ground.EndPoint.Coordinates.Y }.Select(v => Math.Round(v, 3)));
+                for (double d = 0; d <= 460; d += 2.5)
+                {
+                    Assert.InRange(ground.GetYAtX(d) - 90 - 0.01 * road.GetPointAtDistanceOffset(d, 0).Coordinates.X, -0.005, 0.005);
+                }
+                // A line that leaves the terrain at E 3700 ends there; one off the terrain has no profile.
+                ProfileElement edge = DTMUtil.GetDTMProfielElement(dtm, new Line(new DPoint3d(3500, 5000), new DPoint3d(3900, 5000)));
+                Assert.Equal(new[] { 125.0, 126, 200 }, new[] { edge.StartPoint.Coordinates.Y, edge.GetYAtX(100), edge.EndPoint.Coordinates.X }.Select(v => Math.Round(v, 3)));
+                Assert.Null(DTMUtil.GetDTMProfielElement(dtm, new Line(new DPoint3d(5000, 5000), new DPoint3d(5100, 5000))));
             }
         }
 

@@ -34,7 +34,13 @@ namespace LORDEVEL.PublicFunc.Util
 
         public static ProfileElement GetDTMProfielElement(DTM dtm, LinearElement alignment)
         {
-            return null;
+            LinearPointCollection pts = new LinearPointCollection();
+            for (double distance = 0; distance < alignment.Length; distance += 1)
+            {
+                pts.Add(alignment.GetPointAtDistanceOffset(distance, 0));
+            }
+            pts.Add(alignment.EndPoint);
+            return GetProfileFromAllPoints(dtm, pts, DTMDrapeOption.DTMDrapeOption_DrapeToCurrentDTM);
         }
 
         /// <summary>

@@ -15,6 +15,11 @@ namespace Bentley.TerrainModelNET
     {
         private readonly List<DPoint3d[]> m_triangles = new List<DPoint3d[]>();
 
+        public void AddTriangle(DPoint3d a, DPoint3d b, DPoint3d c)
+        {
+            m_triangles.Add(new[] { a, b, c });
+        }
+
         public IEnumerable<DPoint3d[]> Triangles
         {
             get { return m_triangles; }
