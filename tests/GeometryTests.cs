@@ -166,6 +166,16 @@ namespace LORDEVEL.PublicFunc.Tests
                 Assert.Equal(-30 * Math.PI / 180, data[2].α, 5);
                 Assert.Equal(400 * 40 * Math.PI / 180 + 80, data[1].Length, 6);
                 Assert.False(data[1].IsXu || data[2].IsXu);
+
+                // Without spirals both tangents run from the intersection point to the arc's ends, not to the far ends of the straights.
+                var plain = new LordevelJD();
+                plain.AddData(new LordevelJD.JDImportData(p0, 0, 0, 0, 0));
+                plain.AddData(new LordevelJD.JDImportData(p1, 400, 0, 0, 400 * 40 * Math.PI / 180));
+                plain.AddData(new LordevelJD.JDImportData(p2, 0, 0, 0, 0));
+                List<LordevelJD.JDExportData> arcOnly = new LordevelJD(Road(host, "JD plain", 0, plain.Create())).GetData();
+                AssertNear(p1, arcOnly[1].pt, 1e-6);
+                Assert.Equal(400 * Math.Tan(20 * Math.PI / 180), arcOnly[1].backT, 6);
+                Assert.Equal(400 * Math.Tan(20 * Math.PI / 180), arcOnly[1].headT, 6);
             }
         }
 

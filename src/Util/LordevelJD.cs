@@ -562,11 +562,11 @@ namespace LORDEVEL.PublicFunc.Util
 
                         #endregion
 
-                        if (index - 1 > 0)
+                        if (index - 1 > 0 && subs[index - 1] is Spiral)
                         {
                             pre = subs[index - 1];
                         }
-                        if (index + 1 <= len)
+                        if (index + 1 <= len && subs[index + 1] is Spiral)
                         {
                             next = subs[index + 1];
                         }
