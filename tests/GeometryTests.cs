@@ -176,6 +176,17 @@ namespace LORDEVEL.PublicFunc.Tests
                 AssertNear(p1, arcOnly[1].pt, 1e-6);
                 Assert.Equal(400 * Math.Tan(20 * Math.PI / 180), arcOnly[1].backT, 6);
                 Assert.Equal(400 * Math.Tan(20 * Math.PI / 180), arcOnly[1].headT, 6);
+
+                // An exit spiral with A300 off R500 over 100 m ends at R321.4 or R1125; the next curve's R300 picks the first.
+                var egg = new LordevelJD();
+                egg.AddData(new LordevelJD.JDImportData(p0, 0, 0, 0, 0));
+                var toNext = new LordevelJD.JDImportData(p1, 500, 100, 100, 500 * 0.5 + 100);
+                toNext.headA = 300;
+                egg.AddData(toNext);
+                egg.AddData(new LordevelJD.JDImportData(p2, 300, 0, 0, 300 * 0.2));
+                egg.AddData(new LordevelJD.JDImportData(p3, 0, 0, 0, 0));
+                Spiral exit = ((LinearComplex)egg.Create()).GetSubLinearElements().OfType<Spiral>().ElementAt(1);
+                Assert.Equal(1 / (1 / 500.0 + 100 / 90000.0), exit.EndRadius, 6);
             }
         }
 

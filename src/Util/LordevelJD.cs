@@ -292,6 +292,10 @@ namespace LORDEVEL.PublicFunc.Util
                         {
                             R = R2;
                         }
+                        else
+                        {
+                            R = R1;
+                        }
                     }
                     Clothoid spril = new Clothoid(head.Coordinates, curent.radius, R , curent.headLegth, head.TangentDirection, cal.hand);
                     
