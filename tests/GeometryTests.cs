@@ -187,6 +187,19 @@ namespace LORDEVEL.PublicFunc.Tests
                 egg.AddData(new LordevelJD.JDImportData(p3, 0, 0, 0, 0));
                 Spiral exit = ((LinearComplex)egg.Create()).GetSubLinearElements().OfType<Spiral>().ElementAt(1);
                 Assert.Equal(1 / (1 / 500.0 + 100 / 90000.0), exit.EndRadius, 6);
+
+                // Two broken-back points in a row, each listed with its two zero-length sub-points: both groups are merged.
+                var loops = new LordevelJD();
+                loops.AddData(new LordevelJD.JDImportData(new DPoint3d(0, 0), 0, 0, 0, 0));
+                foreach (double x in new[] { 300.0, 900 })
+                {
+                    loops.AddData(new LordevelJD.JDImportData(new DPoint3d(x, 0), 100, 0, 0, -173.205, -173.205, 100 * 4 * Math.PI / 3, 0, 0));
+                    loops.AddData(new LordevelJD.JDImportData(new DPoint3d(x + 100, 0), 0, 0, 0, 0));
+                    loops.AddData(new LordevelJD.JDImportData(new DPoint3d(x + 50, 86.603), 0, 0, 0, 0));
+                }
+                loops.AddData(new LordevelJD.JDImportData(new DPoint3d(1500, 0), 0, 0, 0, 0));
+                loops.Create();
+                Assert.Equal(new[] { 0, 2, 2, 0 }, loops.GetJdS().Select(d => d.Xujiaodian.Count));
             }
         }
 

@@ -181,9 +181,9 @@ namespace LORDEVEL.PublicFunc.Util
                         else
                         {
                             // Scanning resumes at the first point with a real curve length. The
-                            // outer i++ then skips past it, so that point is never itself checked
-                            // for a negative tangent.
-                            i = j;
+                            // outer i++ lands on it, so that point is itself checked for a
+                            // negative tangent.
+                            i = j - 1;
                             isXujiao = false;
                             break;
                         }
