@@ -339,6 +339,12 @@ namespace LORDEVEL.PublicFunc.Tests
                 Assert.Equal(new[] { 0.0, 200, 500, 800 }, ProfileUtil.GetSolpeChangePts3(road).Select(d => Math.Round(d.Dis, 6)));
                 RoadUtil.SetProfileLinear(road, new ProfileLineString(new[] { pts[0], pts[1], pts[3] }), space, host.FeatureFactory, host.ObjectSpace);
                 Assert.Equal(new[] { 0.0, 200, 800 }, ProfileUtil.GetSolpeChangePts3(road).Select(d => d.Dis));
+                // A grade line straight after a line string: the break where they meet is a key point in every reader.
+                var mixed = new ProfileComplex(new ProfileElement[] { new ProfileLineString(new[] { pts[0], pts[1], pts[2] }), new ProfileLine(pts[2], pts[3]) });
+                Assert.Equal(new[] { 0.0, 200, 500, 800 }, ProfileUtil.GetSolpeChangePts(mixed).Select(p => p.X));
+                Assert.Equal(new[] { 200.0, 500 }, ProfileUtil.GetSolpeChangePts2(mixed).Skip(1).Take(2).Select(d => d.bianpo.X));
+                RoadUtil.SetProfileLinear(road, mixed, space, host.FeatureFactory, host.ObjectSpace);
+                Assert.Equal(new[] { 0.0, 200, 500, 800 }, ProfileUtil.GetSolpeChangePts3(road).Select(d => d.Dis));
             }
             // Two points give a single grade line.
             Assert.IsType<ProfileComplex>(ProfileUtil.CreateProFromSolpeChangePts(pts.Take(2).ToList()));

@@ -158,7 +158,8 @@ namespace LORDEVEL.PublicFunc.Util
                         item.end = plString.Vertex(k);
                         result.Add(item);
                     }
-                    isSetPVI = false;
+                    // It ends on a grade line, as a ProfileLine does, so a line after it starts at a break.
+                    isSetPVI = true;
                 }
                 else if (pcItem is ProfileLine)
                 {
@@ -282,7 +283,8 @@ namespace LORDEVEL.PublicFunc.Util
                         item.EndDis = item.end.X;
                         result.Add(item);
                     }
-                    isSetPVI = false;
+                    // It ends on a grade line, as a ProfileLine does, so a line after it starts at a break.
+                    isSetPVI = true;
                 }
                 else if (pcItem is ProfileLine)
                 {
