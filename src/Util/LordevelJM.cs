@@ -39,8 +39,10 @@ namespace LORDEVEL.PublicFunc.Util
             List<JMExportData> datas = new List<JMExportData>();
             if (road != null)
             {
-                // Reset on each call, so a route with no stationing starts at 0.
+                // Reset on each call, so a route with no stationing starts at 0 and its first line
+                // has no element before it.
                 StartStation = 0;
+                dir = DVector3d.Zero;
                 if (road.StationingEntity != null)
                 {
                     StartStation = road.StationingEntity.StartStation;
@@ -95,7 +97,7 @@ namespace LORDEVEL.PublicFunc.Util
                 // None. For later lines a positive angle from that tangent gives Left.
                 if (dir != DVector3d.Zero)
                 {
-                    var jiao = dir.AngleTo(line.EndPoint.TangentVector).Radians;
+                    var jiao = dir.AngleToXY(line.EndPoint.TangentVector).Radians;
                    ks.dir  = (lordevelDir)(jiao > 0 ? -1 : 1);
                 }
                 var pt = (line.StartPoint.Coordinates + line.EndPoint.Coordinates) * 0.5;
