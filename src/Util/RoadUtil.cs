@@ -115,9 +115,6 @@ namespace LORDEVEL.PublicFunc.Util
                     road.SetActiveProfileEntityByFactory(gndProfileEnt, linearEntity3dFactory);
                 }
 
-                // This call runs even when the factory is null.
-                road.SetActiveProfileEntityByFactory(gndProfileEnt, linearEntity3dFactory);
-
             }
         }
 
