@@ -165,6 +165,9 @@ namespace LORDEVEL.PublicFunc.Tests
                 Assert.Equal(3063.640, ramp.BaseGeometry.EndPoint.Coordinates.X, 3);
                 Assert.Equal(5007.071, ramp.BaseGeometry.EndPoint.Coordinates.Y, 3);
                 Assert.Equal(50.75, ramp.ActiveProfileGeometry.GetYAtX(15), 6);
+                // A listed route without a plan path is warned of and builds nothing.
+                new HintData(new List<FilePath> { new FilePath { roadName = "R2" } }).Create(host.Model, host.FeatureFactory, host.ObjectSpace, host.PlanSpace);
+                Assert.Null(RoadUtil.GetPlanEntityOfRoad(host.Model, "R2"));
             }
         }
 

@@ -135,7 +135,7 @@ namespace LORDEVEL.PublicFunc.EICADData
                 string pmPath = filepath.pmPath;
                 // Only .pm paths build a line; otherwise line stays null and the later steps that
                 // need it do nothing.
-                if (pmPath.EndsWith("pm", StringComparison.OrdinalIgnoreCase))
+                if (pmPath != null && pmPath.EndsWith("pm", StringComparison.OrdinalIgnoreCase))
                 {
                     HintTextData.AlignmentHintFile alignmentHint = new HintTextData.AlignmentHintFile(pmPath);
                     Bentley.CifNET.LinearGeometry.LinearElement linearElement = alignmentHint.ConvertAlignmentToPC1(centerLine);
