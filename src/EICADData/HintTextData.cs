@@ -307,6 +307,7 @@ namespace LORDEVEL.PublicFunc.EICADData
             if (fileName == null)
             {
                 System.Windows.Forms.MessageBox.Show("未选中相应文件");
+                return 0.0;
             }
             double start = 0.0;
             List<String> SheetsName = OpenExcelTools.GetWorkSheetNames(fileName);
