@@ -90,6 +90,9 @@ namespace LORDEVEL.PublicFunc.Tests
             {
                 var path = new FilePath { roadName = "A1", pmPath = host.Write("a.pm", HintPm), dlPath = host.Write("a.prj", Prj("A1", 102, "1=1200=1190")), zdPath = host.Write("a.zdm", HintZdm) };
                 AssertAlignment(host.Import(path, LORDEVELRoadEnum1.HintCAD), 3);
+                // Without the closing row the last element is still read.
+                path.roadName = "A2"; path.pmPath = host.Write("b.pm", HintPm.Substring(0, HintPm.LastIndexOf("\t0\t0.0")));
+                AssertAlignment(host.Import(path, LORDEVELRoadEnum1.HintCAD), 3);
             }
         }
 

@@ -148,7 +148,7 @@ namespace LORDEVEL.PublicFunc.EICADData
 
                     // Elements come in groups of three lines starting at the fourth line. Trailing
                     // lines that cannot fill a group are ignored.
-                    for (int index = 3; index <= lines.Count - 4; index = index + 3)
+                    for (int index = 3; index <= lines.Count - 3; index = index + 3)
                     {
                         string[] lineSep = Regex.Split(lines[index], "\\s+");
                         string[] pre = Regex.Split(lines[index + 1], "\\s+");
