@@ -206,7 +206,7 @@ namespace LORDEVEL.PublicFunc.EICADData
                                 planTableItemInfo.Z = radioCurve;
                                 planTableItemInfos.Add(planTableItemInfo);
                             }
-
+                            i++;
                         }
 
                     }
