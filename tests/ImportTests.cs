@@ -103,7 +103,7 @@ namespace LORDEVEL.PublicFunc.Tests
             {
                 string pm = Book(host, "pm.xlsx", "直曲表", "\n\n\n\n\n\nQD\t5000\t3000\tK1+000\nJD1\t" + JD + "\tK1+191.107\t\t300\t50\t122.474487\t91.107243\t180\t7.537618\nZD\t" + END);
                 string dl = Book(host, "dl.xlsx", "断链方程表", "断链前\t断链后\n\n1200\t1190");
-                string zd = Book(host, "zd.xlsx", "纵坡竖曲线表", "\n\n\n\n1\tAK1+000\t100\t0\n2\tAK1+100\t102\t2000\n3\tBK1+250\t100.5\t2000\n4\tBK1+370\t101.7\t0");
+                string zd = Book(host, "zd.xlsx", "纵坡竖曲线表", "\n\n\n\n1\tAK1+000\t100\t0\n2\tAK1+100\t102\t2000\n3\tBK1+250\t100.5\t2000\n4\tBK1+370\t101.7\t0\n注：高程为设计高程");
                 AssertAlignment(host.Import(new FilePath { roadName = "A1", pmPath = pm, dlPath = dl, zdPath = zd }, LORDEVELRoadEnum1.HintCAD), 2);
                 // A second profile sheet has two more title rows.
                 string two = Book(host, "zd3.xlsx", "纵坡竖曲线表", "\n\n\n\n1\tAK1+000\t100\t0\n2\tAK1+100\t102\t2000", "纵坡竖曲线表2", "\n\n\n\n序号\t桩号\t高程\n\t\t(m)\n3\tBK1+250\t100.5\t2000\n4\tBK1+370\t101.7\t0");

@@ -181,6 +181,10 @@ namespace LORDEVEL.PublicFunc.EICADData
                                         }
                                     }
                                 }
+                                else
+                                {
+                                    continue;
+                                }
                                 if (!string.IsNullOrEmpty(newcell[2].CellValue))
                                 {
                                     elevation = Double.Parse(newcell[2].CellValue.Trim());
