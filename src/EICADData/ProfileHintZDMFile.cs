@@ -144,6 +144,7 @@ namespace LORDEVEL.PublicFunc.EICADData
                                     if (cuantity == 'A')
                                     {
                                         index = 1;
+                                        chrIndex = cuantity;
                                     }
                                     if (cuantity != chrIndex && cuantity != 'K')
                                     {
