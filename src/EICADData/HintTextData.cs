@@ -58,7 +58,7 @@ namespace LORDEVEL.PublicFunc.EICADData
                         int r_Start = 1;
                         int _cloumns = 7;
                         // Only the first matching sheet uses a width of 7 for its header scan;
-                        // later sheets use 9. i counts all sheets, not just the matching ones.
+                        // later matching sheets use 9. i counts the matching sheets.
                         if (i > 0)
                         {
                             _cloumns = 9;
@@ -282,8 +282,8 @@ namespace LORDEVEL.PublicFunc.EICADData
                                 lordevelJD.AddData(pmxData);
                             }
                         }
+                        i++;
                     }
-                    i++;
                 }
                 // Rows are added in sheet order, and their order defines the alignment.
                 return lordevelJD.Create(-9999);
