@@ -90,6 +90,9 @@ namespace LORDEVEL.PublicFunc.Tests
             {
                 var path = new FilePath { roadName = "A1", pmPath = host.Write("a.pm", HintPm), dlPath = host.Write("a.prj", Prj("A1", 102, "1=1200=1190")), zdPath = host.Write("a.zdm", HintZdm) };
                 AssertAlignment(host.Import(path, LORDEVELRoadEnum1.HintCAD), 3);
+                // Without the closing row the last element is still read.
+                path.roadName = "A2"; path.pmPath = host.Write("b.pm", HintPm.Substring(0, HintPm.LastIndexOf("\t0\t0.0")));
+                AssertAlignment(host.Import(path, LORDEVELRoadEnum1.HintCAD), 3);
             }
         }
 
@@ -100,8 +103,13 @@ namespace LORDEVEL.PublicFunc.Tests
             {
                 string pm = Book(host, "pm.xlsx", "直曲表", "\n\n\n\n\n\nQD\t5000\t3000\tK1+000\nJD1\t" + JD + "\tK1+191.107\t\t300\t50\t122.474487\t91.107243\t180\t7.537618\nZD\t" + END);
                 string dl = Book(host, "dl.xlsx", "断链方程表", "断链前\t断链后\n\n1200\t1190");
-                string zd = Book(host, "zd.xlsx", "纵坡竖曲线表", "\n\n\n\n1\tAK1+000\t100\t0\n2\tAK1+100\t102\t2000\n3\tBK1+250\t100.5\t2000\n4\tBK1+370\t101.7\t0");
+                string zd = Book(host, "zd.xlsx", "纵坡竖曲线表", "\n\n\n\n1\tAK1+000\t100\t0\n2\tAK1+100\t102\t2000\n3\tBK1+250\t100.5\t2000\n4\tBK1+370\t101.7\t0\n注：高程为设计高程");
                 AssertAlignment(host.Import(new FilePath { roadName = "A1", pmPath = pm, dlPath = dl, zdPath = zd }, LORDEVELRoadEnum1.HintCAD), 2);
+                // A second profile sheet has two more title rows.
+                string two = Book(host, "zd3.xlsx", "纵坡竖曲线表", "\n\n\n\n1\tAK1+000\t100\t0\n2\tAK1+100\t102\t2000", "纵坡竖曲线表2", "\n\n\n\n序号\t桩号\t高程\n\t\t(m)\n3\tBK1+250\t100.5\t2000\n4\tBK1+370\t101.7\t0");
+                AssertAlignment(host.Import(new FilePath { roadName = "A3", pmPath = pm, dlPath = dl, zdPath = two }, LORDEVELRoadEnum1.HintCAD), 2);
+                // No curve table chosen: the message, then start station 0.
+                Assert.Equal(0, new HintTextData(null).GetStartStation(null));
                 // A row with empty radius cells is a sharp grade change, as the .zdm reader reads it.
                 string sharp = Book(host, "zd2.xlsx", "纵坡竖曲线表", "\n\n\n\n1\tAK1+000\t100\t0\n2\tAK1+100\t102\t2000\n3\tBK1+250\t100.5\n4\tBK1+370\t101.7\t0");
                 Assert.Equal(100.5, host.Import(new FilePath { roadName = "A2", pmPath = pm, dlPath = dl, zdPath = sharp }, LORDEVELRoadEnum1.HintCAD).ActiveProfileGeometry.GetYAtX(260), 6);
@@ -165,6 +173,9 @@ namespace LORDEVEL.PublicFunc.Tests
                 Assert.Equal(3063.640, ramp.BaseGeometry.EndPoint.Coordinates.X, 3);
                 Assert.Equal(5007.071, ramp.BaseGeometry.EndPoint.Coordinates.Y, 3);
                 Assert.Equal(50.75, ramp.ActiveProfileGeometry.GetYAtX(15), 6);
+                // A listed route without a plan path is warned of and builds nothing.
+                new HintData(new List<FilePath> { new FilePath { roadName = "R2" } }).Create(host.Model, host.FeatureFactory, host.ObjectSpace, host.PlanSpace);
+                Assert.Null(RoadUtil.GetPlanEntityOfRoad(host.Model, "R2"));
             }
         }
 

@@ -144,6 +144,7 @@ namespace LORDEVEL.PublicFunc.EICADData
                                     if (cuantity == 'A')
                                     {
                                         index = 1;
+                                        chrIndex = cuantity;
                                     }
                                     if (cuantity != chrIndex && cuantity != 'K')
                                     {
@@ -181,6 +182,10 @@ namespace LORDEVEL.PublicFunc.EICADData
                                         }
                                     }
                                 }
+                                else
+                                {
+                                    continue;
+                                }
                                 if (!string.IsNullOrEmpty(newcell[2].CellValue))
                                 {
                                     elevation = Double.Parse(newcell[2].CellValue.Trim());
@@ -206,7 +211,7 @@ namespace LORDEVEL.PublicFunc.EICADData
                                 planTableItemInfo.Z = radioCurve;
                                 planTableItemInfos.Add(planTableItemInfo);
                             }
-
+                            i++;
                         }
 
                     }
