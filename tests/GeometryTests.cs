@@ -160,8 +160,12 @@ namespace LORDEVEL.PublicFunc.Tests
                 AssertNear(p2, data[2].pt, 1e-3);
                 AssertNear(p3, data[3].pt, 1e-6);
                 Assert.Equal(new[] { 400.0, 600 }, new[] { data[1].radius, data[2].radius });
-                // GetData names the spiral before the arc headLegth and the one after it backLegth.
-                Assert.Equal(new[] { 80.0, 80, 60, 100 }, new[] { data[1].backLegth, data[1].headLegth, data[2].backLegth, data[2].headLegth });
+                // GetData names the spiral before the arc backLegth and the one after it headLegth, as JDImportData does,
+                // so its points build the same alignment again.
+                Assert.Equal(new[] { 80.0, 80, 100, 60 }, new[] { data[1].backLegth, data[1].headLegth, data[2].backLegth, data[2].headLegth });
+                var again = new LordevelJD();
+                data.ForEach(d => again.AddData(d));
+                Assert.Equal(new[] { 80.0, 80, 100, 60 }, ((LinearComplex)again.Create()).GetSubLinearElements().OfType<Spiral>().Select(s => Math.Round(s.Length, 6)));
                 Assert.Equal(40 * Math.PI / 180, data[1].α, 5);
                 Assert.Equal(-30 * Math.PI / 180, data[2].α, 5);
                 Assert.Equal(400 * 40 * Math.PI / 180 + 80, data[1].Length, 6);

@@ -56,8 +56,8 @@ namespace LORDEVEL.PublicFunc.BMData
                 var data = jds[i];
                 BMRoute_JDData jdd = new BMRoute_JDData();
                 jdd._jd_no = i;
-                jdd._post_trans_len = data.backLegth;//后向缓和曲线长度
-                jdd._pre_trans_len = data.headLegth;
+                jdd._post_trans_len = data.headLegth;//后向缓和曲线长度
+                jdd._pre_trans_len = data.backLegth;
                 jdd._circular_radius = data.radius;
                 jdd._jd_x = data.pt.X;
                 jdd._jd_y = data.pt.Y;

@@ -198,8 +198,8 @@ namespace LORDEVEL.PublicFunc.Toll
                 dr["α（转角）"] = jdData[i].α;
                 dr["R（曲线半径）"] = jdData[i].radius;
                 dr["L（曲线长度）"] = jdData[i].Length;
-                dr["L（前缓长度）"] = jdData[i].headLegth;
-                dr["L（后缓长度）"] = jdData[i].backLegth;
+                dr["L（前缓长度）"] = jdData[i].backLegth;
+                dr["L（后缓长度）"] = jdData[i].headLegth;
                 dr["L（前切线长度）"] = jdData[i].backT;
                 dr["L（后切线长度）"] = jdData[i].headT;
                 

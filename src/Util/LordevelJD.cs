@@ -575,12 +575,12 @@ namespace LORDEVEL.PublicFunc.Util
                             next = subs[index + 1];
                         }
                         #region 计算前后J5 连接弧的切线长
-                        // The spiral before the arc fills headLL/headK and the one after fills
-                        // backLL/backK. This naming is the reverse of the import side's back/head.
+                        // The spiral before the arc fills backLL/backK and the one after fills
+                        // headLL/headK, as the import side names them.
                         if (pre != null && pre is Spiral)
                         {
-                            headLL = (pre as Spiral).Length;
-                            headK = (pre as Spiral).Constant;
+                            backLL = (pre as Spiral).Length;
+                            backK = (pre as Spiral).Constant;
 
                             cur.StartPt = GetJmPt(pre, LineType.Start);
                             cur.QStartPt = cur.StartPt;
@@ -589,8 +589,8 @@ namespace LORDEVEL.PublicFunc.Util
                         //第二段前
                         if (next != null && next is Spiral)
                         {
-                            backLL = (next as Spiral).Length;
-                            backK = (next as Spiral).Constant;
+                            headLL = (next as Spiral).Length;
+                            headK = (next as Spiral).Constant;
 
                             cur.EndPt = GetJmPt(next, LineType.End);
                             cur.HStartPt = GetJmPt(next, LineType.Start);
