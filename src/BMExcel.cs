@@ -333,13 +333,10 @@ namespace LORDEVEL.PublicFunc
             System.Data.DataTable zdt = OpenExcelTools.LoadExcel(excelPath, zdsheet, zdsheet.Length, false);
             for (int i = 1; i < zdt.Rows.Count; i++)
             {
-                // Rows with an empty station still add a point whose Station is null, which fails
-                // when the profile is built.
+                // Rows with an empty station are skipped, as in the chainage sheet.
                 ZDdata rowdata = new ZDdata();
-                if (!String.IsNullOrEmpty(zdt.Rows[i][0].ToString()))
-                {
-                    rowdata.Station = zdt.Rows[i][0].ToString();
-                }
+                if (String.IsNullOrEmpty(zdt.Rows[i][0].ToString())) continue;
+                rowdata.Station = zdt.Rows[i][0].ToString();
                 if (!String.IsNullOrEmpty(zdt.Rows[i][1].ToString()))
                 {
                     string z = System.Text.RegularExpressions.Regex.Replace(

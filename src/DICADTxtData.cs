@@ -245,12 +245,13 @@ namespace LORDEVEL.PublicFunc
                 // The last row is never read as an element, since the loop stops at Count-1.
                 for (int i = 0; i < datas.Count - 1; i++)
                 {
-                    // Radius cells of "99999" or "9999" at both ends make a line. Cell 6 is the
-                    // length and cell 1 is passed on with each element.
-                    if ((datas[i][4] == "99999" && datas[i][5] == "99999") || (datas[i][4] == "9999" && datas[i][5] == "9999"))
+                    // Radius cells of "99999" or "9999" at both ends, in any mix, make a line. Cell 6
+                    // is the length and cell 1 is passed on with each element.
+                    if ((datas[i][4] == "99999" || datas[i][4] == "9999") && (datas[i][5] == "99999" || datas[i][5] == "9999"))
                     {
                         double line_len = double.Parse(datas[i][6]);
                         lordevelJM.AddLine(line_len, double.Parse(datas[i][1]), true);
+                        continue;
                     }
                     // Equal radii that are not a marker value make an arc. Cell 7 "右" gives a
                     // right hand, any other text a left hand.
@@ -261,9 +262,7 @@ namespace LORDEVEL.PublicFunc
                         Hand hand = datas[i][7] == "右" ? Hand.Right : Hand.Left;
                         lordevelJM.AddArc(d_radius, d_arc_length, hand, double.Parse(datas[i][1]), true);
                     }
-                    // A marker at one end only makes a spiral, with 0 passed for that end. These
-                    // two checks and the next one are not exclusive, so one row can add more than
-                    // one element. For example, "99999" with "9999" matches both spiral checks.
+                    // A marker at one end only makes a spiral, with 0 passed for that end.
                     if ((datas[i][4] == "99999" && datas[i][5] != "99999") || (datas[i][4] != "99999" && datas[i][5] == "99999"))
                     {
                         double d_R0 = datas[i][4] == "99999" ? 0 : double.Parse(datas[i][4]);

@@ -37,13 +37,13 @@ namespace LORDEVEL.PublicFunc
             {
                 Dictionary<int, string[]> datas = new Dictionary<int, string[]>();
                 string[] datalists = File.ReadAllLines(filePath);
-                // Every line is kept, blank ones too. A blank line gives an empty row, and reading
-                // data1[0] for it later throws.
+                // Blank lines are skipped; rows are keyed in order from 0.
                 for (int i = 0; i < datalists.Length; i++)
                 {
                     string[] stringarray = Regex.Split(datalists[i], "\\s+");
                     stringarray = stringarray.Where(s => !string.IsNullOrEmpty(s)).ToArray();
-                    datas.Add(i, stringarray);
+                    if (stringarray.Length == 0) continue;
+                    datas.Add(datas.Count, stringarray);
                 }
                 return datas;
             }

@@ -67,8 +67,7 @@ namespace LORDEVEL.PublicFunc
             {
                 #region
 
-                // Sheets with any other name are skipped, but they still raise worksheetCount, so
-                // any sheet after the first one starts reading at row 7.
+                // Sheets with any other name are skipped and not counted.
                 if (sheetName.EndsWith("曲线表"))
                 {
                     int colStart = 1;
@@ -106,10 +105,9 @@ namespace LORDEVEL.PublicFunc
                         //缓长
                         if (!string.IsNullOrEmpty(cellValues[5].CellValue))
                         {
-                            // Only column 14 is tested for an empty value, so an empty column 15
-                            // next to a filled column 14 makes the conversion fail.
+                            // An empty column 15 next to a filled column 14 reads as 0.
                             headLegth = Convert.ToDouble(cellValues[5].CellValue.Trim());
-                            backLegth = Convert.ToDouble(cellValues[6].CellValue.Trim());
+                            backLegth = string.IsNullOrEmpty(cellValues[6].CellValue) ? 0 : Convert.ToDouble(cellValues[6].CellValue.Trim());
                         }
                         else
                         {
@@ -142,7 +140,7 @@ namespace LORDEVEL.PublicFunc
                         // JDImportData as 0 in both branches.
                         if (!string.IsNullOrEmpty(cellValues[5].CellValue))
                         {
-                            double calOrg = Convert.ToDouble(cellValues[6].CellValue.Trim()) * radius;
+                            double calOrg = backLegth * radius;
                             double calEnd = Convert.ToDouble(cellValues[5].CellValue.Trim()) * radius;
                             calOrg = Math.Sqrt(calOrg);
                             calEnd = Math.Sqrt(calEnd);
@@ -164,23 +162,22 @@ namespace LORDEVEL.PublicFunc
                             break;
                         }
                     }
-
+                    worksheetCount++;
                 }
                 #endregion
-                worksheetCount++;
             }
             return lordevelJD.Create();
         }
         /// <summary>
         /// Reads the first station from column 7, row 5 of the first sheet. Returns 0 when that
-        /// sheet's name does not end in "曲线表". A null file name only shows a message box, and the
-        /// read that follows still runs.
+        /// sheet's name does not end in "曲线表". A null file name shows a message box and returns 0.
         /// </summary>
         public double GetStartStation(string fileName)
         {
             if (fileName == null)
             {
                 System.Windows.Forms.MessageBox.Show("未选中相应文件");
+                return 0;
             }
             double absoluteStation = 0;
             List<string> workSheetNames = OpenExcelTools.GetWorkSheetNames(fileName);  //获取所有的sheet
@@ -350,6 +347,7 @@ namespace LORDEVEL.PublicFunc
                                     break;
                                 }
                             }
+                            worksheetCount++;
                         }
                         #endregion
                     }
@@ -395,12 +393,11 @@ namespace LORDEVEL.PublicFunc
                 }
 
                 DataTable dataTable = OpenExcelTools.LoadExcel(mfile, "", columns[1]);
-                // The first three data rows are skipped as headers. A row is skipped when its
-                // first or second column is empty, and that test does not depend on the columns
-                // chosen above.
+                // The first three data rows are skipped as headers. A row is skipped when either
+                // of the columns chosen above is empty.
                 for (int i = 3; i < dataTable.Rows.Count; i++)
                 {
-                    if (string.IsNullOrEmpty(dataTable.Rows[i][0].ToString()) || string.IsNullOrEmpty(dataTable.Rows[i][1].ToString())) continue;
+                    if (string.IsNullOrEmpty(dataTable.Rows[i][columns[0] - 1].ToString()) || string.IsNullOrEmpty(dataTable.Rows[i][columns[1] - 1].ToString())) continue;
 
                     int indexBefore = columns[0] - 1;
                     int indexNext = columns[1] - 1;

@@ -73,8 +73,8 @@ namespace LORDEVEL.PublicFunc.Tests
         {
             using (var host = new TestHost())
             {
-                // Lines carry 99999 or 9999 at both ends, a spiral at one end.
-                string dpf = "DICAD\n51\n|1000|0.785398163|5000|3000|99999|99999|100||\n|1100|0.785398163|5070.710678|3070.710678|99999|300|50|右|\n"
+                // Lines carry 99999 or 9999 at both ends, in any mix, a spiral at one end.
+                string dpf = "DICAD\n51\n|1000|0.785398163|5000|3000|99999|9999|100||\n|1100|0.785398163|5070.710678|3070.710678|99999|300|50|右|\n"
                     + "|1150|0.868731497|5105.059867|3107.023078|300|300|80|右|\n|1230|1.135398163|5148.017414|3174.230318|300|9999|50|右|\n"
                     + "|1280|1.218731497|5166.550332|3220.652168|9999|9999|100|右|\n|1380|1.218731497|5201.034004|3314.518436|\n"
                     + "1\n|1200|1190|\n4\n|1000|100|\n|1100|102|2000|\n|1250(2)|100.5|2000|\n|1370(2)|101.7|\n";
@@ -115,6 +115,14 @@ namespace LORDEVEL.PublicFunc.Tests
             {
                 // The gradient table's stations are read as chainage from the start, without the breaks.
                 AssertAlignment(host.Import(TSCDYFiles(host, false), LORDEVELRoadEnum1.TSCDY), 2);
+                // A gradient table carried on to a second sheet, whose data starts at row 7 below its headers.
+                FilePath two = TSCDYFiles(host, false);
+                two.roadName = "A2";
+                two.zdPath = Book(host, "tszd2.xlsx", "纵坡度表", "\n\n\n\n1\tK1+000\t\t\t0\t\t\t\t\t100\n2\tK1+100\t\t\t2000\t\t\t\t\t102",
+                    "续纵坡度表", "\n\n\n\n序号\t桩号\n\n3\tK1+260\t\t\t2000\t\t\t\t\t100.5\n终点\tK1+380\t\t\t0\t\t\t\t\t101.7");
+                AssertAlignment(host.Import(two, LORDEVELRoadEnum1.TSCDY), 2);
+                // No file chosen: a message and station 0.
+                Assert.Equal(0, new TSPMTextData(null).GetStartStation(null));
             }
         }
 
@@ -173,7 +181,8 @@ namespace LORDEVEL.PublicFunc.Tests
         {
             using (var host = new TestHost())
             {
-                string dl = "前\t后\n1200\t1190", zd = "桩号\t高程\t半径\n1000\t100\t0\n1100\t102\t2000\nB1250\t100.5\t2000\nB1370\t101.7\t0";
+                // The profile sheet has a blank row, which is skipped.
+                string dl = "前\t后\n1200\t1190", zd = "桩号\t高程\t半径\n1000\t100\t0\n\n1100\t102\t2000\nB1250\t100.5\t2000\nB1370\t101.7\t0";
                 string pm = "A1\t1000\n类型\tY\tX\t方位角\t偏向\t起点半径\t终点半径\t长度\nLINE\t5000\t3000\t0.785398163397\t\t\t\t100\n"
                     + "SPIRAL\t\t\t\tR\t0\t300\t50\nARC\t\t\t\tR\t300\t\t80\nSPIRAL\t\t\t\tR\t300\t0\t50\nLINE\t\t\t\t\t\t\t100";
                 string book = Book(host, "bm.xlsx", "平面线", pm, "断链", dl, "纵断面", zd);
@@ -216,10 +225,10 @@ namespace LORDEVEL.PublicFunc.Tests
                 var bm = new FilePath { roadName = "BM", pmPath = host.Write("a.pmx", BMPmx), dlPath = host.Write("a.dl", dl), zdPath = host.Write("a.zdm", zd) };
                 AssertAlignment(host.Import(bm, LORDEVELRoadEnum1.BM), 3);
 
-                // EICAD: header lines not starting with a digit and '//' lines are skipped.
-                AssertAlignment(host.ImportEICAD("EI", "ICD plan\n" + ICD, "// before after\n" + DL, SQX), 3);
+                // EICAD: header lines not starting with a digit, '//' lines and blank profile lines are skipped.
+                AssertAlignment(host.ImportEICAD("EI", "ICD plan\n" + ICD, "// before after\n" + DL, SQX + "\n"), 3);
 
-                // TSCDY with Nei: the break stations sit one column to the right, after a number.
+                // TSCDY with Nei: the break stations sit one column to the right, after a number, which may be empty.
                 AssertAlignment(host.Import(TSCDYFiles(host, true), LORDEVELRoadEnum1.TSCDY), 2);
             }
         }
@@ -263,7 +272,7 @@ namespace LORDEVEL.PublicFunc.Tests
         static FilePath TSCDYFiles(TestHost host, bool nei)
         {
             string pm = Book(host, "ts.xlsx", "平曲线表", "\n\n\n\nQD\t5000\t3000\t\t\t\tK1+000\nJD1\t" + JD + "\t\t\t\tK1+191.107\t\t\t\t\t\t300\t50\t50\t91.107243\t91.107243\t7.537618\t180\n终点\t" + END + "\t\t\t\tK1+370");
-            string dl = Book(host, "tsdl.xlsx", "断链表", nei ? "断链表\n序号\t断链前\t断链后\n\n1\t1200\t1190" : "断链表\n断链前\t断链后\n\n1200\t1190");
+            string dl = Book(host, "tsdl.xlsx", "断链表", nei ? "断链表\n序号\t断链前\t断链后\n\n\t1200\t1190" : "断链表\n断链前\t断链后\n\n1200\t1190");
             string zd = Book(host, "tszd.xlsx", "纵坡度表", "\n\n\n\n1\tK1+000\t\t\t0\t\t\t\t\t100\n2\tK1+100\t\t\t2000\t\t\t\t\t102\n3\tK1+260\t\t\t2000\t\t\t\t\t100.5\n终点\tK1+380\t\t\t0\t\t\t\t\t101.7");
             return new FilePath { roadName = "A1", pmPath = pm, dlPath = dl, zdPath = zd, Nei = nei };
         }
