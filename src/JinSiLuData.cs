@@ -326,7 +326,7 @@ namespace LORDEVEL.PublicFunc
                         {
                             disList.Add(DLSta - staFirst);
                         }
-                        if (DLSta > staFirst && staFirst < datals[0].BeforeStation)//输入的计算里程大于绝对起始里程
+                        if (DLSta > staFirst && DLSta <= datals[0].BeforeStation)//输入的计算里程大于绝对起始里程
                         {
                             disList.Add(DLSta - staFirst);
                         }

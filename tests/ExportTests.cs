@@ -164,6 +164,10 @@ namespace LORDEVEL.PublicFunc.Tests
                 Assert.Equal(pts.Count, back.Count);
                 for (int i = 0; i < pts.Count; i++)
                     Assert.True(Math.Abs(pts[i].X - back[i].X) < 1e-3 && Math.Abs(pts[i].Y - back[i].Y) < 1e-3, "grade point " + pts[i].X + ": " + back[i].X + " " + back[i].Y);
+
+                // A route built from lists has no equation at its start; its stations after the break are not repeated, so carry no "-2".
+                f = ExportJinSiLu(host, ImportTests.CreateRoute(host, "C1", 100), "d.brf");
+                Assert.Contains("3\t1250.000000\t100.500000\t2000.000000", Lines(f));
             }
         }
 
@@ -243,7 +247,7 @@ namespace LORDEVEL.PublicFunc.Tests
             {
                 var road = Road(host);
                 string f = host.PathOf("zz.xlsx");
-                ExportZZ.ExportDLToFile(f, "逐桩坐标", 50, road);
+                Assert.True(ExportZZ.ExportDLToFile(f, "逐桩坐标", 50, road));
                 List<string[]> rows = Rows(f, "逐桩坐标").Select(r => r.Split('|')).ToList();
                 Assert.Equal(new[] { "里程", "N(X)", "E(Y)", "H(Z)" }, rows[0]);
                 List<string> stations = rows.Skip(1).Select(r => r[0]).Distinct().ToList();

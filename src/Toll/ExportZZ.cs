@@ -159,7 +159,7 @@ namespace LORDEVEL.PublicFunc.Toll
             OpenExcelTools.SaveToExcel(filepath, sheetName, dt, true);
 
 
-            return false;
+            return true;
         }
 
 
