@@ -474,13 +474,17 @@ namespace LORDEVEL.PublicFunc
                         var tmpS = tmpExportDatas[i] as JMSprialExportData;
                         double R1 = tmpS.StartR;
                         double R2 = tmpS.EndR;
+                        // A tangent end gives the code of its side, as above: 21 at the start, 22 at the end.
+                        string code = "23";
                         if (double.IsInfinity(R1))
                         {
                             R1 = 9999;
+                            code = "21";
                         }
                         if (double.IsInfinity(R2))
                         {
                             R2 = 9999;
+                            code = "22";
                         }
                         Bentley.GeometryNET.DPoint3d dCenter = Bentley.GeometryNET.DPoint3d.Zero;
                         // The first condition is always true inside the loop; only the bound on i
@@ -490,7 +494,7 @@ namespace LORDEVEL.PublicFunc
                             dCenter = (tmpExportDatas[i + 1] as JMArcExportData).CenterPt;
                         }
                         sw.WriteLine("\t" + sign + "\t" + "0.000000" + "\t-" + tmpS.Length.ToString() + "\t" + tmpS.A.ToString()
-                            + "\t" + R1 + "\t" + R2 + "\t23\n"
+                            + "\t" + R1 + "\t" + R2 + "\t" + code + "\n"
                             + tmpS.StartPt.StartPt.Y.ToString() + "\t" + tmpS.StartPt.StartPt.X.ToString()
                                  + "\t" + tmpS.MinPt.Y.ToString() + "\t" + tmpS.MinPt.X.ToString()
                                    + "\t" + tmpS.EndPt.StartPt.Y.ToString() + "\t" + tmpS.EndPt.StartPt.X.ToString() + "\t" + dCenter.Y.ToString()

@@ -307,9 +307,8 @@ namespace LORDEVEL.PublicFunc
             if (!string.IsNullOrEmpty(path.zdPath))
             {
                 #region 纵断面按Excel格式存储
-                // The extension test is case-sensitive here, unlike the plan and chainage break
-                // tests, so names ending in upper-case XLS or XLSX take the DAT branch.
-                if (path.zdPath.EndsWith("xls") || path.zdPath.EndsWith("xlsx"))
+                // The extension test ignores case, as the plan and chainage break tests do.
+                if (path.zdPath.EndsWith("xls", StringComparison.OrdinalIgnoreCase) || path.zdPath.EndsWith("xlsx", StringComparison.OrdinalIgnoreCase))
                 {
                     objectSpace.StartTransientMode();//设置空间状态为不立即存储
                     string zdmPath = path.zdPath;

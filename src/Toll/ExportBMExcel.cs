@@ -81,9 +81,8 @@ namespace LORDEVEL.PublicFunc.Toll
                     // decimals: 12345.678 gives "K12+345.68".
                     dr["起点里程"] = preStr + stationPre + "K" + System.Math.Truncate(station / 1000).ToString() + "+" + (station % 1000).ToString("F2");
 
-                    // Lengths are rounded to two decimals before being summed, so rounding error
-                    // builds up over many elements instead of following the true geometry.
-                    dis += System.Math.Round(line.Length, 2);
+                    // Lengths are summed unrounded, so stations follow the true geometry.
+                    dis += line.Length;
                     
                     DLUtil.GetStationFromDis(planEntity, out station, out stationPre, dis);
                     if (station > 0)
@@ -103,7 +102,7 @@ namespace LORDEVEL.PublicFunc.Toll
                     DataRow dr = dt.NewRow();
                     dr["起点里程"] = preStr + stationPre + "K" + System.Math.Truncate(station / 1000).ToString() + "+" + (station % 1000).ToString("F2");
                     
-                    dis += System.Math.Round(sp.Length, 2);
+                    dis += sp.Length;
                     
                     DLUtil.GetStationFromDis(planEntity, out station, out stationPre, dis);
                     if (station > 0)
@@ -121,7 +120,7 @@ namespace LORDEVEL.PublicFunc.Toll
                     DataRow dr = dt.NewRow();
                     dr["起点里程"] = preStr + stationPre + "K" + System.Math.Truncate(station / 1000).ToString() + "+" + (station % 1000).ToString("F2");
                     
-                    dis += System.Math.Round(arc.Length, 2);
+                    dis += arc.Length;
                     
                     DLUtil.GetStationFromDis(planEntity, out station, out stationPre, dis);
                     if (station > 0)
@@ -270,7 +269,7 @@ namespace LORDEVEL.PublicFunc.Toll
                     DataRow dr = dt.NewRow();
                     dr["起点里程"] = preStr + stationPre + "K" + System.Math.Truncate(station / 1000).ToString() + "+" + (station % 1000).ToString("F2");
 
-                    dis += System.Math.Round(line.Length, 2);
+                    dis += line.Length;
                     DLUtil.GetStationFromDis(planEntity, out station, out stationPre, dis);
                     if (station > 0)
                     {
@@ -290,7 +289,7 @@ namespace LORDEVEL.PublicFunc.Toll
                     DataRow dr = dt.NewRow();
                     dr["起点里程"] = preStr + stationPre + "K" + System.Math.Truncate(station / 1000).ToString() + "+" + (station % 1000).ToString("F2");
                     
-                    dis += System.Math.Round(arc.Length, 2);
+                    dis += arc.Length;
                     DLUtil.GetStationFromDis(planEntity, out station, out stationPre, dis);
                     if (station > 0)
                     {
