@@ -181,7 +181,7 @@ namespace LORDEVEL.PublicFunc
             SaveResult saveResult = new SaveResult(result, SaveResult.FileType.DL, filepath);
             // The file is saved before the count check, so an empty break list still produces a
             // file while the method reports false.
-            saveResult.SaveFunction();
+            if (!saveResult.SaveFunction()) return false;
 
             if (result.Count != 0 )
             {

@@ -281,9 +281,9 @@ namespace LORDEVEL.PublicFunc
             {
                 GetICDData2(road, ref result);
                 SaveResult save = new SaveResult(result, SaveResult.FileType.ICD, filepath);
-                save.SaveFunction();
+                if (!save.SaveFunction()) return false;
                 // Success is shown only when rows exist, yet true is returned whenever the
-                // geometry exists.
+                // geometry exists and the file is written.
                 if (result.Count != 0)
                 {
                     System.Windows.Forms.MessageBox.Show("保存成功");

@@ -254,7 +254,7 @@ namespace LORDEVEL.PublicFunc
                 if (result.Count != 0)
                 {
                     SaveResult saveResult = new SaveResult(result, SaveResult.FileType.SQX, filepath);
-                    saveResult.SaveFunction();
+                    if (!saveResult.SaveFunction()) return false;
                     MessageBox.Show("保存成功");
                 }
             }

@@ -23,10 +23,10 @@ namespace LORDEVEL.PublicFunc
         /// <summary>
         /// 保存导出结果成文本
         /// </summary>
-        public void SaveFunction()
+        public bool SaveFunction()
         {
-            // When there is no path, nothing is written and no message is shown.
-            if (string.IsNullOrEmpty(exportPath)) return;
+            // When there is no path, nothing is written, no message is shown and false is returned.
+            if (string.IsNullOrEmpty(exportPath)) return false;
             try
             {
                 // FileMode.Create truncates an existing file. A file type with no case returns
@@ -54,16 +54,18 @@ namespace LORDEVEL.PublicFunc
                         }
                         break;
                     default:
-                        return;
+                        return false;
                 }
                 st.Flush();
                 f.Close();
             }
             catch (Exception ex)
             {
-                // IO errors are only shown in a message box and are not passed to the caller.
+                // IO errors are shown in a message box and reported to the caller as false.
                 MessageBox.Show(ex.ToString());
+                return false;
             }
+            return true;
         }
         /// <summary>
         /// 文件类型定义

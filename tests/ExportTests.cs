@@ -265,10 +265,15 @@ namespace LORDEVEL.PublicFunc.Tests
             {
                 string f = host.PathOf("r.SQX");
                 File.WriteAllText(f, "old\nold\nold\n");
-                new SaveResult(new List<string> { "1000 100", "1100 102 2000" }, SaveResult.FileType.SQX, f).SaveFunction();
+                Assert.True(new SaveResult(new List<string> { "1000 100", "1100 102 2000" }, SaveResult.FileType.SQX, f).SaveFunction());
                 Assert.Equal(new[] { "1000 100", "1100 102 2000" }, Lines(f));
-                new SaveResult(new List<string> { "x" }, SaveResult.FileType.DL, "").SaveFunction();
+                Assert.False(new SaveResult(new List<string> { "x" }, SaveResult.FileType.DL, "").SaveFunction());
                 Assert.Single(Directory.GetFiles(host.Dir));
+                // A path in a missing folder: the error is shown and the EICAD writers report false, not success.
+                var road = Road(host);
+                Assert.False(ExportPMX.ExportAlignmentToFile(host.PathOf("no/a.ICD"), road, LORDEVELRoadEnum1.EICAD));
+                Assert.False(ExportDL.ExportDLToFile(host.PathOf("no/a.dl"), road, LORDEVELRoadEnum1.EICAD));
+                Assert.False(ExportZDM.ExportZDMToFile(host.PathOf("no/a.SQX"), road, LORDEVELRoadEnum1.EICAD));
             }
         }
 
