@@ -151,23 +151,6 @@ namespace Bentley.GeometryNET
         }
 
         /// <summary>
-        /// Angle from this vector to the other, signed by the Z of their cross product
-        /// (positive counter-clockwise seen from above).
-        /// </summary>
-        public Angle AngleTo(DVector3d other)
-        {
-            double cx = Y * other.Z - Z * other.Y;
-            double cy = Z * other.X - X * other.Z;
-            double cz = X * other.Y - Y * other.X;
-            double cross = Math.Sqrt(cx * cx + cy * cy + cz * cz);
-            if (cz < 0)
-            {
-                cross = -cross;
-            }
-            return Angle.FromRadians(Math.Atan2(cross, X * other.X + Y * other.Y + Z * other.Z));
-        }
-
-        /// <summary>
         /// Signed angle from this vector to the other in the XY plane, positive counter-clockwise.
         /// </summary>
         public Angle AngleToXY(DVector3d other)
