@@ -17,7 +17,7 @@ using Xunit;
 namespace LORDEVEL.PublicFunc.Tests
 {
     /// <summary>
-    /// Jobs 1-9: every file below describes one alignment, starting at station 1000 at E 3000 N 5000 on a bearing
+    /// Every file below describes one alignment, starting at station 1000 at E 3000 N 5000 on a bearing
     /// of 45°: a line 100, a spiral 50, an arc R300 80 and a spiral 50 turning right, a line 100; a break 1200 = 1190
     /// (200 m along); grade points 1000 100.0, 1100 102.0 R2000, 1250 100.5 R2000 (260 m along), 1370 101.7.
     /// Element start points (N, E, bearing): 5070.710678 3070.710678 45°, 5105.059867 3107.023078 49.774648°,

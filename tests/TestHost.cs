@@ -54,7 +54,7 @@ namespace LORDEVEL.PublicFunc.Tests
             return Path.Combine(Dir, name);
         }
 
-        /// <summary>Imports an alignment through ImportPMX, the library's entry for jobs 1-6.</summary>
+        /// <summary>Imports an alignment through ImportPMX.ImportPMXToPC, as a caller does.</summary>
         public LinearEntity2dInPlan Import(FilePath path, LORDEVELRoadEnum1 type)
         {
             return ImportPMX.ImportPMXToPC(path, Model, FeatureFactory, ObjectSpace, type, PlanSpace);
