@@ -331,35 +331,35 @@ namespace LORDEVEL.PublicFunc
             // in full before the loop starts.
             sw.WriteLine(pts.Count.ToString());
             // 再赋具体数值
-            int index_1 = 1;
-            int index_3 = 0;
+            int rowNumber = 1;
+            int lastIndex = 0;
             foreach (var item in pts)
             {
                 str = "";
-                string str_2 = "";
+                string suffix = "";
                 double dis;
-                int index_2;
-                DLUtil.GetStationFromDis(planEntity, out dis, out index_2, item.X);
-                if (index_2 > index_3)
+                int index;
+                DLUtil.GetStationFromDis(planEntity, out dis, out index, item.X);
+                if (index > lastIndex)
                 {
-                    index_3 = index_2;
-                    // Only the first point in each new chainage segment is checked, since index_3
+                    lastIndex = index;
+                    // Only the first point in each new chainage segment is checked, since lastIndex
                     // only ever grows. A chainage value that maps to more than one distance along
                     // the route gets the "-2" suffix, so the repeated chainage can be told apart
                     // from its earlier occurrence.
                     var count = JinSiLuData.BrfTxtData.GetDisFromStation(planEntity, dis).Count;
                     if (count > 1)
                     {
-                        str_2 = "-2";
+                        suffix = "-2";
                     }
                 }
-                string dislick = index_1.ToString();
+                string dislick = rowNumber.ToString();
                 string fuhaos = "";
                 if (dis < 0) fuhaos = "-";
-                str = dislick + "\t" + fuhaos + Math.Abs(dis).ToString("f6") + str_2 + "\t" + item.Y.ToString("f6") + "\t" + item.Z.ToString("f6");
+                str = dislick + "\t" + fuhaos + Math.Abs(dis).ToString("f6") + suffix + "\t" + item.Y.ToString("f6") + "\t" + item.Z.ToString("f6");
                 // 赋坐标
                 sw.WriteLine(str);
-                index_1++;
+                rowNumber++;
             }
             sw.WriteLine("**VERT END**");
             sw.Close();
