@@ -305,8 +305,8 @@ namespace LORDEVEL.PublicFunc
             result.Add(TmpLordevel.StartStation.ToString("F5"));
 
             var StartAzi = LordevelJM.ToAzimuth(TmpLordevel.StartDir);
-            string sign = TmpLordevel.StartPt.Y.ToString("F5") + "," + TmpLordevel.StartPt.X.ToString("F5") + "," + StartAzi.ToString("F5");
-            result.Add(sign);
+            string startRow = TmpLordevel.StartPt.Y.ToString("F5") + "," + TmpLordevel.StartPt.X.ToString("F5") + "," + StartAzi.ToString("F5");
+            result.Add(startRow);
             foreach (var item in tmpExportDatas)
             {
                 if (item.type == LordevelJM.LordevelType.Line)
@@ -315,38 +315,38 @@ namespace LORDEVEL.PublicFunc
                 }
                 else if (item.type == LordevelJM.LordevelType.Arc)
                 {
-                    var item2 = item as JMArcExportData;
+                    var arc = item as JMArcExportData;
                     // The direction enum is written as its integer value, and the radius as an
                     // absolute value, so the side comes only from that integer.
-                    result.Add("2, " + Math.Abs(item2.Radius).ToString("F5") + ", " + item2.Length.ToString("F5") + ", " + (int)item2.dir);
+                    result.Add("2, " + Math.Abs(arc.Radius).ToString("F5") + ", " + arc.Length.ToString("F5") + ", " + (int)arc.dir);
                 }
                 else if (item.type == LordevelJM.LordevelType.Sprial)
                 {
-                    var item2 = item as JMSprialExportData;
+                    var spiral = item as JMSprialExportData;
                     // Code 3 is a spiral starting from a tangent (infinite start radius), code 4
                     // one ending at a tangent; each writes A and the finite radius.
-                    if (double.IsPositiveInfinity(item2.StartR) || double.IsPositiveInfinity(item2.EndR))
+                    if (double.IsPositiveInfinity(spiral.StartR) || double.IsPositiveInfinity(spiral.EndR))
                     {
-                        if (double.IsPositiveInfinity(item2.StartR))
+                        if (double.IsPositiveInfinity(spiral.StartR))
                         {
-                            result.Add("3, " + item2.A.ToString("F5") + ", " + Math.Abs(item2.EndR).ToString("F5") + ", " + (int)item2.dir);
+                            result.Add("3, " + spiral.A.ToString("F5") + ", " + Math.Abs(spiral.EndR).ToString("F5") + ", " + (int)spiral.dir);
                         }
                         else
                         {
-                            result.Add("4, " + item2.A.ToString("F5") + ", " + Math.Abs(item2.StartR).ToString("F5") + ", " + (int)item2.dir);
+                            result.Add("4, " + spiral.A.ToString("F5") + ", " + Math.Abs(spiral.StartR).ToString("F5") + ", " + (int)spiral.dir);
                         }
                     }
                     else
                     {
                         // Between two finite radii, code 5 is used when the radius decreases along
                         // the spiral and 6 when it increases; equal radii fall to 6.
-                        if (item2.StartR > item2.EndR)
+                        if (spiral.StartR > spiral.EndR)
                         {
-                            result.Add("5, " + item2.A.ToString("F5") + ", " + Math.Abs(item2.StartR).ToString("F5") + ", " + Math.Abs(item2.EndR).ToString("F5") + ", " + (int)item2.dir);
+                            result.Add("5, " + spiral.A.ToString("F5") + ", " + Math.Abs(spiral.StartR).ToString("F5") + ", " + Math.Abs(spiral.EndR).ToString("F5") + ", " + (int)spiral.dir);
                         }
                         else
                         {
-                            result.Add("6, " + item2.A.ToString("F5") + ", " + Math.Abs(item2.StartR).ToString("F5") + ", " + Math.Abs(item2.EndR).ToString("F5") + ", " + (int)item2.dir);
+                            result.Add("6, " + spiral.A.ToString("F5") + ", " + Math.Abs(spiral.StartR).ToString("F5") + ", " + Math.Abs(spiral.EndR).ToString("F5") + ", " + (int)spiral.dir);
                         }
                     }
 
