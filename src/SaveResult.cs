@@ -12,10 +12,10 @@ namespace LORDEVEL.PublicFunc
     {
         FileType filetype;
         string exportPath;
-        List<string> dic = new List<string>();
+        List<string> lines = new List<string>();
         public SaveResult(List<string> result,FileType datatype,string path)
         {
-            this.dic = result;
+            this.lines = result;
             this.filetype = datatype;
             this.exportPath = path;
         }
@@ -36,21 +36,21 @@ namespace LORDEVEL.PublicFunc
                 switch (this.filetype)
                 {
                     case FileType.DL:
-                        for (int i = 0; i < this.dic.Count; ++i)
+                        for (int i = 0; i < this.lines.Count; ++i)
                         {
-                            st.WriteLine(this.dic[i]);
+                            st.WriteLine(this.lines[i]);
                         }
                         break;
                     case FileType.SQX:
-                        for (int i = 0; i < this.dic.Count; ++i)
+                        for (int i = 0; i < this.lines.Count; ++i)
                         {
-                            st.WriteLine(this.dic[i]);
+                            st.WriteLine(this.lines[i]);
                         }
                         break;
                     case FileType.ICD:
-                        for (int i = 0; i < this.dic.Count; ++i)
+                        for (int i = 0; i < this.lines.Count; ++i)
                         {
-                            st.WriteLine(this.dic[i]);
+                            st.WriteLine(this.lines[i]);
                         }
                         break;
                     default:
