@@ -42,7 +42,6 @@ namespace LORDEVEL.PublicFunc
 
         private static bool ExportBMZDMToFile(string filepath, LinearEntity2dInPlan planEntity)
         {
-            Bentley.Interop.MicroStationDGN.Application app = Utilities.ComApp;
 
             var profile = planEntity?.ActiveProfileEntity;
             if (profile == null)

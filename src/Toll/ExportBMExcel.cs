@@ -150,7 +150,6 @@ namespace LORDEVEL.PublicFunc.Toll
                 return;
             }
             DataTable dt = new DataTable();
-            LinearElement baseGeometry = planEntity.BaseGeometry;
 
           
 
