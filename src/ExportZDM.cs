@@ -4,7 +4,6 @@ using System.Linq;
 using Bentley.CifNET.GeometryModel;
 using LORDEVEL.PublicData;
 using System.IO;
-using Bentley.MstnPlatformNET.InteropServices;
 using LORDEVEL.PublicFunc.Util;
 using Bentley.CifNET.LinearGeometry;
 using System.Windows.Forms;
@@ -42,7 +41,6 @@ namespace LORDEVEL.PublicFunc
 
         private static bool ExportBMZDMToFile(string filepath, LinearEntity2dInPlan planEntity)
         {
-
             var profile = planEntity?.ActiveProfileEntity;
             if (profile == null)
             {
