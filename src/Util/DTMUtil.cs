@@ -55,9 +55,8 @@ namespace LORDEVEL.PublicFunc.Util
             {
                 elem = Helper.DTMDrapeLinearPoints(dtm, pts);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string str = e.Message;
                 return null;
             }
             // The drape-to-current-DTM option reads the draped profile; every other option reads

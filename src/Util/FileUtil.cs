@@ -170,7 +170,7 @@ namespace LORDEVEL.PublicFunc.Util
                     filters = new List<string>();
                     filters.Add("");
                 }
-                string[] subFolders = Directory.GetDirectories(path);
+                Directory.GetDirectories(path);
                 DirectoryInfo dir = new DirectoryInfo(path);
                 FileInfo[] files = dir.GetFiles();
                 if (files.Length != 0 || files.Length != 0)
@@ -206,7 +206,7 @@ namespace LORDEVEL.PublicFunc.Util
                     filters = new List<string>();
                     filters.Add("");
                 }
-                string[] subFolders = Directory.GetDirectories(path);
+                Directory.GetDirectories(path);
                 DirectoryInfo dir = new DirectoryInfo(path);
                 FileInfo[] files = dir.GetFiles();
                 if (files.Length != 0 || files.Length != 0)
