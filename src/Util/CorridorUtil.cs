@@ -67,11 +67,11 @@ namespace LORDEVEL.PublicFunc.Util
                double stopSta= endDis;
             // Both ends are built from the raw distances passed in, and the station format only
             // affects how they are displayed.
-            DistanceAlongEntry After_DistEnty = Bentley.CifNET.GeometryModel.DistanceAlongEntry.CreateForUI(startSta);
-            After_DistEnty.Format = AlignmentStationFormat.SE_K_PlusNNN;
+            DistanceAlongEntry startDistEntry = Bentley.CifNET.GeometryModel.DistanceAlongEntry.CreateForUI(startSta);
+            startDistEntry.Format = AlignmentStationFormat.SE_K_PlusNNN;
             DistanceAlongEntry distEty = Bentley.CifNET.GeometryModel.DistanceAlongEntry.CreateForUI(stopSta);
             distEty.Format = AlignmentStationFormat.SE_K_PlusNNN;
-            DistanceDefinition Distance = new Bentley.CifNET.GeometryModel.DistanceDefinition(After_DistEnty, distEty);
+            DistanceDefinition Distance = new Bentley.CifNET.GeometryModel.DistanceDefinition(startDistEntry, distEty);
 
             string ItlPath = itlPath;
             string tempName = tempaltePath;//当前模板名称
@@ -90,9 +90,9 @@ namespace LORDEVEL.PublicFunc.Util
 
             // The 25 is the drop interval, and the two zeros are the further distance entries of
             // AddTemplateDrop. The name "1" is fixed, so every call gives the drop the same name.
-            TemplateDrop templateDrop1 = (BCR as Bentley.CifNET.GeometryModel.RoadwayDesigner.CorridorRule).AddTemplateDrop(Distance, DistanceEntry.CreateForUI( 25 ), template, DistanceEntry.CreateForUI( 0), DistanceEntry.CreateForUI( 0), space,"1");
+            TemplateDrop templateDrop = (BCR as Bentley.CifNET.GeometryModel.RoadwayDesigner.CorridorRule).AddTemplateDrop(Distance, DistanceEntry.CreateForUI( 25 ), template, DistanceEntry.CreateForUI( 0), DistanceEntry.CreateForUI( 0), space,"1");
             space.PersistChanges(template);
-            space.PersistChanges(templateDrop1);
+            space.PersistChanges(templateDrop);
             // The template is persisted before the drop that refers to it, and the base horizontal
             // is persisted last.
             space.PersistChanges(BaseHorizontal);

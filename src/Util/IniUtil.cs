@@ -91,10 +91,10 @@ namespace LORDEVEL.PublicFunc.Util
             //读取该节下面的所有Key
             List<String> listKey = new List<String>();
             Byte[] keyBuf = new Byte[1024 * 64];
-            uint len1 = GetPrivateProfileStringA(SectionName, null, null,
+            uint len = GetPrivateProfileStringA(SectionName, null, null,
                 keyBuf, keyBuf.Length, iniPath);
             int start = 0;
-            for (int i = 0; i < len1; i++)
+            for (int i = 0; i < len; i++)
             {
                 if (keyBuf[i] == 0)
                 {
