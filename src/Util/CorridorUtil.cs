@@ -48,7 +48,6 @@ namespace LORDEVEL.PublicFunc.Util
                 }
                 Bentley.CifNET.GeometryModel.RoadwayDesigner.Corridor corridor1 = model.AddCorridor(corridorName, roadCenter, Bentley.CifNET.GeometryModel.RoadwayDesigner.Corridor.CorridorType.Roadway, Bentley.CifNET.GeometryModel.RoadwayDesigner.Corridor.CorridorSubType.MainCorridor);
 
-
                 BCR = corridor1.BaseRule;
                 // The model and the new corridor are persisted before the template drop is added
                 // to the rule.

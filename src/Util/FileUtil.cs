@@ -170,7 +170,6 @@ namespace LORDEVEL.PublicFunc.Util
                     filters = new List<string>();
                     filters.Add("");
                 }
-                Directory.GetDirectories(path);
                 DirectoryInfo dir = new DirectoryInfo(path);
                 FileInfo[] files = dir.GetFiles();
                 if (files.Length != 0 || files.Length != 0)
@@ -206,7 +205,6 @@ namespace LORDEVEL.PublicFunc.Util
                     filters = new List<string>();
                     filters.Add("");
                 }
-                Directory.GetDirectories(path);
                 DirectoryInfo dir = new DirectoryInfo(path);
                 FileInfo[] files = dir.GetFiles();
                 if (files.Length != 0 || files.Length != 0)
