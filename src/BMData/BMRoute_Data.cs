@@ -8,7 +8,6 @@ using Bentley.CifNET.LinearGeometry;
 using Bentley.CifNET.Model;
 using Bentley.CifNET.Objects;
 using Bentley.GeometryNET;
-using LORDEVEL.PublicFunc;
 
 
 
