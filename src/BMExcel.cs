@@ -115,11 +115,6 @@ namespace LORDEVEL.PublicFunc
         {
             if (road == null) return;
             LORDEVEL.PublicFunc.Util.LordevelDl dl = new Util.LordevelDl(road, objectSpace);
-            double startstn = 0;
-            if (road.StationingEntity != null)
-            {
-                startstn = road.StationingEntity.StartStation;
-            }
 
             for (int i = 0; i < data.BeforeS.Count; i++)
             {
@@ -208,7 +203,6 @@ namespace LORDEVEL.PublicFunc
 
             int[] line_colums = { 1,2,3,4,5,6,7,8 };
 
-            List<OpenExcelCell> line_ocells = new List<OpenExcelCell>();
             List<string> worksheets = OpenExcelTools.GetWorkSheetNames(excelPath);
 
             LinearElement linearelement = null;
@@ -327,7 +321,6 @@ namespace LORDEVEL.PublicFunc
             }
 
             List<ZDdata> zddata = new List<ZDdata>();
-            int[] zdcolums = { 1, 2, 3 };
             // Column count passed here is the sheet name's length, so the loader is asked for that
             // many columns.
             System.Data.DataTable zdt = OpenExcelTools.LoadExcel(excelPath, zdsheet, zdsheet.Length, false);
@@ -362,7 +355,6 @@ namespace LORDEVEL.PublicFunc
             // converted to distances through them.
             CreateDL(objectSpace, dlserdata, pmEntity);
             CreateZD(objectSpace, featureFactory, pmEntity, zddata);
-            GeometricElement pmBaseGeometry = pmEntity.BaseGeometry;
 
             if (rule)
             {

@@ -196,7 +196,6 @@ namespace LORDEVEL.PublicFunc
             /// </summary>
             static ProfileElement BeComePcLinear(Dictionary<int, string[]> datas, LinearEntity2dInPlan plan)
             {
-                var pfdrlList = new List<ProfileElement>();
                 List<DPoint3d> pts = new List<DPoint3d>();
                 char[] c = { '(', ')' };
                 for (int i = 0; i < datas.Count; i++)
@@ -235,7 +234,6 @@ namespace LORDEVEL.PublicFunc
             /// </summary>
             static LinearElement BeComeORDLinear(Dictionary<int, string[]> datas)
             {
-                var hdrlList = new List<LinearElement>();
                 string[] data1 = datas[0];
                 DPoint3d pt0 = DPoint3d.Zero;
                 pt0.X = Convert.ToDouble(data1[3]);

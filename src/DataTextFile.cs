@@ -156,7 +156,6 @@ namespace LORDEVEL.PublicFunc
             {
                 List<string> lines = DataTextFile.ReadFileLines(m_fileName);
                 double dis = 0;
-                double startstn = StartStation;
                 int m_line = 0;
                 for (int i = 0; i < lines.Count; ++i)
                 {
@@ -257,7 +256,6 @@ namespace LORDEVEL.PublicFunc
         public override LinearComplex ConvertAlignmentToPC()
         {
             if (mbmProcessor == null) return null;
-            Bentley.Interop.MicroStationDGN.Application app = Bentley.MstnPlatformNET.InteropServices.Utilities.ComApp;
             List<LinearElement> linearelements = new List<LinearElement>();
             for (int i = 0; i < mbmProcessor.GetEntityCount(); i++)
             {

@@ -82,7 +82,6 @@ namespace LORDEVEL.PublicFunc
         /// </summary>
         static LinearElement BeComePcLinear(Dictionary<int, string[]> datas)
         {
-            var hdrlList = new List<LinearElement>();
             string[] data1 = datas[1];
             DPoint3d pt0 = DPoint3d.Zero;
             pt0.X = Convert.ToDouble(data1[1]);

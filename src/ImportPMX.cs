@@ -149,7 +149,6 @@ namespace LORDEVEL.PublicFunc
                 lsSpace = LongSectionSpace.CreateInstance(objectSpace, lEP);
             }
             RoadUtil.SetProfileLinear(lEP, profileele, lsSpace, featureFactory, objectSpace);  //将纵断面形放置到线形中
-            LinearComplex baseGeom = lEP.BaseGeometry;  //平面线线形
             if (path.IsApplyRules)
             {
                List<LinearElement> ruledlinearelements = null;
@@ -372,7 +371,6 @@ namespace LORDEVEL.PublicFunc
             // snapshot is taken from that geometry.
             if (lEP != null && lEP.BaseGeometry != null)
             {
-                LinearComplex baseGeom = lEP.BaseGeometry;  //平面线线形
                 if (path.IsApplyRules)
                 {
                     List<LinearElement> ruledlinearelements = null;
@@ -473,7 +471,6 @@ namespace LORDEVEL.PublicFunc
                 lsSpace = LongSectionSpace.CreateInstance(objectSpace, lEP);
             }
             RoadUtil.SetProfileLinear(lEP, profileele, lsSpace, featureFactory, objectSpace);
-            LinearComplex baseGeom = lEP.BaseGeometry;  //平面线线形
             if (path.IsApplyRules)
             {
                 List<LinearElement> ruledlinearelements = null;

@@ -57,8 +57,6 @@ namespace LORDEVEL.PublicFunc
         static ProfileElement BeComePcLinear(Dictionary<int, string[]> datas, LinearEntity2dInPlan plan)
         {
 
-            var pfdrlList = new List<ProfileElement>();
-            var DLStationAndIndex = new Dictionary<int, double>();
             List<DPoint3d> pts = new List<DPoint3d>();
             for (int i = 0; i < datas.Count; i++)
             {
