@@ -88,7 +88,7 @@ namespace LORDEVEL.PublicFunc
             pt0.Y = Convert.ToDouble(data1[0]);
             double d_AZ = LordevelJM.ToTanAngle(double.Parse(data1[2]));
             double d_R0 = 0, d_R1 = 0, d_arc_length = 0;
-            Hand right = Hand.Left;
+            Hand hand = Hand.Left;
             LordevelJM lordevelJM = new LordevelJM(pt0, d_AZ);
             // Each element gets -9999 where DICAD rows pass their own cell 1 value.
             for (int i = 2; i < datas.Count; i++)
@@ -109,34 +109,34 @@ namespace LORDEVEL.PublicFunc
                     double d_Radius = Convert.ToDouble(data[1]);
                     d_R0 = double.Parse(data[2]);
                     // A hand flag of 1 means right. Any other number means left.
-                    right = Convert.ToInt32(data[3]) == 1 ? Hand.Right : Hand.Left;
-                    lordevelJM.AddArc(d_Radius, d_R0, right, -9999, true);
+                    hand = Convert.ToInt32(data[3]) == 1 ? Hand.Right : Hand.Left;
+                    lordevelJM.AddArc(d_Radius, d_R0, hand, -9999, true);
                 }
                 else if (dataType == 3)
                 {
                     d_R1 = Convert.ToDouble(data[1]);
                     d_R0 = 0;
                     d_arc_length = Convert.ToDouble(data[2]);
-                    right = Convert.ToInt32(data[3]) == 1 ? Hand.Right : Hand.Left;
+                    hand = Convert.ToInt32(data[3]) == 1 ? Hand.Right : Hand.Left;
                     // Type 3 passes R0 as 0. Type 4 passes a length of 0 and takes both radii from
                     // the file. In each case the radius in cell 1 goes last as R1.
-                    lordevelJM.AddSprial2(d_R0, d_arc_length, d_R1, right, -9999, true);
+                    lordevelJM.AddSprial2(d_R0, d_arc_length, d_R1, hand, -9999, true);
                 }
                 else if (dataType == 4)
                 {
                     d_R1 = Convert.ToDouble(data[1]);
                     d_R0 = Convert.ToDouble(data[2]);
                     d_arc_length = 0;
-                    right = Convert.ToInt32(data[3]) == 1 ? Hand.Right : Hand.Left;
-                    lordevelJM.AddSprial2(d_R0, d_arc_length, d_R1, right, -9999, true);
+                    hand = Convert.ToInt32(data[3]) == 1 ? Hand.Right : Hand.Left;
+                    lordevelJM.AddSprial2(d_R0, d_arc_length, d_R1, hand, -9999, true);
                 }
                 else if (dataType == 5 || dataType == 6)
                 {
                     d_R1 = Convert.ToDouble(data[1]);
                     d_R0 = Convert.ToDouble(data[2]);
                     d_arc_length = Convert.ToDouble(data[3]);
-                    right = Convert.ToInt32(data[4]) == 1 ? Hand.Right : Hand.Left;
-                    lordevelJM.AddSprial2(d_R0, d_arc_length, d_R1, right, -9999, true);
+                    hand = Convert.ToInt32(data[4]) == 1 ? Hand.Right : Hand.Left;
+                    lordevelJM.AddSprial2(d_R0, d_arc_length, d_R1, hand, -9999, true);
                 }
             }
             return lordevelJM.GetLinearElement();

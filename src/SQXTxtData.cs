@@ -22,10 +22,10 @@ namespace LORDEVEL.PublicFunc
         LinearEntity2dInPlan mplan;
         public SQXTxtData(string filePath, LinearEntity2dInPlan plan)
         {
-            mSQXdatas = OpenDLFile(filePath);
+            mSQXdatas = OpenSQXFile(filePath);
             mplan = plan;
         }
-        private Dictionary<int, string[]> OpenDLFile(string filePath)
+        private Dictionary<int, string[]> OpenSQXFile(string filePath)
         {
             if (!File.Exists(filePath))
             {
