@@ -22,10 +22,10 @@ namespace LORDEVEL.PublicFunc
         LinearEntity2dInPlan mplan;
         public SQXTxtData(string filePath, LinearEntity2dInPlan plan)
         {
-            mSQXdatas = OpenDLFile(filePath);
+            mSQXdatas = OpenSQXFile(filePath);
             mplan = plan;
         }
-        private Dictionary<int, string[]> OpenDLFile(string filePath)
+        private Dictionary<int, string[]> OpenSQXFile(string filePath)
         {
             if (!File.Exists(filePath))
             {
@@ -57,8 +57,6 @@ namespace LORDEVEL.PublicFunc
         static ProfileElement BeComePcLinear(Dictionary<int, string[]> datas, LinearEntity2dInPlan plan)
         {
 
-            var pfdrlList = new List<ProfileElement>();
-            var DLStationAndIndex = new Dictionary<int, double>();
             List<DPoint3d> pts = new List<DPoint3d>();
             for (int i = 0; i < datas.Count; i++)
             {
