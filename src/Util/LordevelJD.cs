@@ -332,13 +332,12 @@ namespace LORDEVEL.PublicFunc.Util
         public DPoint3d LastPt( JDImportData back, JDImportData head,double th ,string pian = "L")
         {
             DPoint3d pt = head.pt;
-            double headt = head.headT;
             double backL = head.backLegth;
             double headL = head.headLegth;
-            double m1 = GetM(backL, head.radius);
-            double m2 = GetM(headL, head.radius);
-            double p1 = GetP(backL, head.radius);
-            double p2 = GetP(headL, head.radius);
+            GetM(backL, head.radius);
+            GetM(headL, head.radius);
+            GetP(backL, head.radius);
+            GetP(headL, head.radius);
             double β1 = Getβ(backL, head.radius);
             double β2 = Getβ(headL, head.radius);
             double arcL = head.Length - backL - headL;

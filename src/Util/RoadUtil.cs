@@ -50,7 +50,6 @@ namespace LORDEVEL.PublicFunc.Util
 
                 objectSpace.PersistChanges(l2lwp);
 
-                LinearElement cif = l2lwp.BaseGeometry;
             }
             return l2lwp;
         }
