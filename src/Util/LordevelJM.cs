@@ -98,7 +98,7 @@ namespace LORDEVEL.PublicFunc.Util
                 if (dir != DVector3d.Zero)
                 {
                     var jiao = dir.AngleToXY(line.EndPoint.TangentVector).Radians;
-                   ks.dir  = (lordevelDir)(jiao > 0 ? -1 : 1);
+                   ks.dir  = jiao > 0 ? lordevelDir.Left : lordevelDir.Right;
                 }
                 var pt = (line.StartPoint.Coordinates + line.EndPoint.Coordinates) * 0.5;
                 ks.MinPt = pt;
@@ -114,7 +114,7 @@ namespace LORDEVEL.PublicFunc.Util
                 ks.EndPt = GetJmPt(arc, false);
                 ks.Length = arc.Length;
                 // A positive sweep angle is a counterclockwise, left-hand turn.
-                ks.dir = (lordevelDir)(arc.SweepAngle > 0 ? -1 : 1);
+                ks.dir = arc.SweepAngle > 0 ? lordevelDir.Left : lordevelDir.Right;
                 ks.Radius = arc.Radius;
                 ks.CenterPt = arc.CenterPoint;
                 DPoint3d pipt;
