@@ -62,9 +62,9 @@ namespace LORDEVEL.PublicFunc.Util
                 }
                 else if(pcItem is ProfileCircularArc)
                 {
-                    ProfileCircularArc parabola = pcItem as ProfileCircularArc;
-                    DPoint3d pt = parabola.VPIPoint;
-                    pt.Z = Math.Abs(parabola.Radius);
+                    ProfileCircularArc arc = pcItem as ProfileCircularArc;
+                    DPoint3d pt = arc.VPIPoint;
+                    pt.Z = Math.Abs(arc.Radius);
                     result.Add(pt);
                     isSetPVI = true;
                 }
@@ -198,23 +198,23 @@ namespace LORDEVEL.PublicFunc.Util
                 else if (pcItem is ProfileCircularArc)
                 {
                     //圆曲线
-                    ProfileCircularArc parabola = pcItem as ProfileCircularArc;
-                    DPoint3d pvi = parabola.VPIPoint;
+                    ProfileCircularArc arc = pcItem as ProfileCircularArc;
+                    DPoint3d pvi = arc.VPIPoint;
                     SQXData pdSegment = new SQXData();
-                    pdSegment.start = ((LinearElement)parabola).StartPoint.Coordinates;
-                    pdSegment.end = ((LinearElement)parabola).EndPoint.Coordinates;
+                    pdSegment.start = ((LinearElement)arc).StartPoint.Coordinates;
+                    pdSegment.end = ((LinearElement)arc).EndPoint.Coordinates;
                     pdSegment.bianpo = pvi;
-                    pdSegment.radius = Math.Abs(parabola.Radius);
-                    pdSegment.T = pvi.DistanceXY(((LinearElement)parabola).StartPoint.Coordinates);
-                    double offset = Math.Abs((parabola as LinearElement).ProjectPointOnPerpendicular(pvi).Offset);
+                    pdSegment.radius = Math.Abs(arc.Radius);
+                    pdSegment.T = pvi.DistanceXY(((LinearElement)arc).StartPoint.Coordinates);
+                    double offset = Math.Abs((arc as LinearElement).ProjectPointOnPerpendicular(pvi).Offset);
                     pdSegment.E = offset;
                     result.Add(pdSegment);
                     isSetPVI = false;
                 }
             }
-            SQXData item2 = new SQXData();
-            item2.start = ((LinearElement)pro).EndPoint.Coordinates;
-            result.Add(item2);
+            SQXData last = new SQXData();
+            last.start = ((LinearElement)pro).EndPoint.Coordinates;
+            result.Add(last);
             return result;
         }
 
@@ -345,17 +345,17 @@ namespace LORDEVEL.PublicFunc.Util
                 else if (pcItem is ProfileCircularArc)
                 {
                     //圆曲线
-                    ProfileCircularArc parabola = pcItem as ProfileCircularArc;
-                    DPoint3d pvi = parabola.VPIPoint;
+                    ProfileCircularArc arc = pcItem as ProfileCircularArc;
+                    DPoint3d pvi = arc.VPIPoint;
                     SQXData pdSegment = new SQXData();
-                    pdSegment.start = ((LinearElement)parabola).StartPoint.Coordinates;
-                    pdSegment.end = ((LinearElement)parabola).EndPoint.Coordinates;
+                    pdSegment.start = ((LinearElement)arc).StartPoint.Coordinates;
+                    pdSegment.end = ((LinearElement)arc).EndPoint.Coordinates;
                     pdSegment.bianpo = pvi;
-                    pdSegment.radius = Math.Abs(parabola.Radius);
-                    pdSegment.T = pvi.DistanceXY(((LinearElement)parabola).StartPoint.Coordinates);
-                    double offset = Math.Abs((parabola as LinearElement).ProjectPointOnPerpendicular(pvi).Offset);
+                    pdSegment.radius = Math.Abs(arc.Radius);
+                    pdSegment.T = pvi.DistanceXY(((LinearElement)arc).StartPoint.Coordinates);
+                    double offset = Math.Abs((arc as LinearElement).ProjectPointOnPerpendicular(pvi).Offset);
                     pdSegment.E = offset;
-                    pdSegment.L = (parabola as LinearElement).Length;
+                    pdSegment.L = (arc as LinearElement).Length;
                     pdSegment.BreakeStation = DLUtil.GetBreakSFromDis(load, pvi.X);
                     pdSegment.StartBreakeStation = DLUtil.GetBreakSFromDis(load, pdSegment.start.X);
                     pdSegment.EndBreakeStation = DLUtil.GetBreakSFromDis(load, pdSegment.end.X);
@@ -373,17 +373,17 @@ namespace LORDEVEL.PublicFunc.Util
                     isSetPVI = false;
                 }
             }
-            SQXData item2 = new SQXData();
-            item2.start = ((LinearElement)pro).EndPoint.Coordinates;
-            item2.end = ((LinearElement)pro).EndPoint.Coordinates;
-            item2.Dis = item2.start.X;
-            item2.L = 0;
-            item2.BreakeStation = DLUtil.GetBreakSFromDis(load, item2.start.X);
-            item2.StartBreakeStation = item2.BreakeStation;
-            item2.EndBreakeStation = item2.BreakeStation;
-            item2.StartDis = item2.Dis;
-            item2.EndDis = item2.Dis;
-            result.Add(item2);
+            SQXData last = new SQXData();
+            last.start = ((LinearElement)pro).EndPoint.Coordinates;
+            last.end = ((LinearElement)pro).EndPoint.Coordinates;
+            last.Dis = last.start.X;
+            last.L = 0;
+            last.BreakeStation = DLUtil.GetBreakSFromDis(load, last.start.X);
+            last.StartBreakeStation = last.BreakeStation;
+            last.EndBreakeStation = last.BreakeStation;
+            last.StartDis = last.Dis;
+            last.EndDis = last.Dis;
+            result.Add(last);
             return result;
         }
         /// <summary>
