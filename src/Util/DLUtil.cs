@@ -187,13 +187,13 @@ namespace LORDEVEL.PublicFunc.Util
             int count = sg.StationEquationCount;
             for (int i = 0; i < count; i++)
             {
-                StationEquation line = sg.GetStationEquation(i);
-                if (DLStr.CompareTo(line.Name) == 0)
+                StationEquation equation = sg.GetStationEquation(i);
+                if (DLStr.CompareTo(equation.Name) == 0)
                 {
                     // Distance is the equation's absolute position plus how far the station lies
                     // past the ahead station. Example: absolute 500, ahead 1200, station 1250
                     // gives 550.
-                    dis = line.AbsoluteStation + (DLSta - line.EquivalentStation);
+                    dis = equation.AbsoluteStation + (DLSta - equation.EquivalentStation);
                     break;
                 }
             }
@@ -242,8 +242,8 @@ namespace LORDEVEL.PublicFunc.Util
             {
                 index = index <= count ? index : count;
 
-                StationEquation line = sg.GetStationEquation(index - 1);
-                dis = line.AbsoluteStation + (DLSta - line.EquivalentStation);
+                StationEquation equation = sg.GetStationEquation(index - 1);
+                dis = equation.AbsoluteStation + (DLSta - equation.EquivalentStation);
             }
             catch (Exception err)
             {
@@ -282,8 +282,8 @@ namespace LORDEVEL.PublicFunc.Util
             dises.Add(0);
             for (int i = 0; i < count; i++)
             {
-                StationEquation line = sg.GetStationEquation(i);
-                dises.Add(line.AbsoluteStation);
+                StationEquation equation = sg.GetStationEquation(i);
+                dises.Add(equation.AbsoluteStation);
             }
             dises.Add(road.BaseGeometry.Length);
             int underIndex = 0;
@@ -319,11 +319,11 @@ namespace LORDEVEL.PublicFunc.Util
             }
             // The two -1 steps turn a stretch number into an index into the equations, which lack
             // the leading 0 bound.
-            StationEquation line2 = sg.GetStationEquation(underIndex - 1 - 1);
+            StationEquation underEquation = sg.GetStationEquation(underIndex - 1 - 1);
             index = underIndex;
-            prefix = line2.Name;
+            prefix = underEquation.Name;
             // Example: equation at absolute 500 with ahead 1200; distance 550 gives station 1250.
-            station = dis - line2.AbsoluteStation + line2.EquivalentStation;
+            station = dis - underEquation.AbsoluteStation + underEquation.EquivalentStation;
         }
 
         /// <summary>
@@ -353,8 +353,8 @@ namespace LORDEVEL.PublicFunc.Util
             dises.Add(0);
             for (int i = 0; i < count; i++)
             {
-                StationEquation line = sg.GetStationEquation(i);
-                dises.Add(line.AbsoluteStation);
+                StationEquation equation = sg.GetStationEquation(i);
+                dises.Add(equation.AbsoluteStation);
             }
             dises.Add(road.BaseGeometry.Length);
             int underIndex = 0;
@@ -384,9 +384,9 @@ namespace LORDEVEL.PublicFunc.Util
                 station = dis + sta;
                 return;
             }
-            StationEquation line2 = sg.GetStationEquation(underIndex - 1 - 1);
-            prefix = line2.Name;
-            station = dis - line2.AbsoluteStation + line2.EquivalentStation;
+            StationEquation underEquation = sg.GetStationEquation(underIndex - 1 - 1);
+            prefix = underEquation.Name;
+            station = dis - underEquation.AbsoluteStation + underEquation.EquivalentStation;
         }
         /// <summary>
         /// 根据长度计算当量桩号和位置
@@ -415,8 +415,8 @@ namespace LORDEVEL.PublicFunc.Util
             dises.Add(0);
             for (int i = 0; i < count; i++)
             {
-                StationEquation line = sg.GetStationEquation(i);
-                dises.Add(line.AbsoluteStation);
+                StationEquation equation = sg.GetStationEquation(i);
+                dises.Add(equation.AbsoluteStation);
             }
             dises.Add(road.BaseGeometry.Length);
             int underIndex = 0;
@@ -447,9 +447,9 @@ namespace LORDEVEL.PublicFunc.Util
                 station = dis + sta;
                 return;
             }
-            StationEquation line2 = sg.GetStationEquation(underIndex - 1 - 1);
+            StationEquation underEquation = sg.GetStationEquation(underIndex - 1 - 1);
             index = underIndex;
-            station = dis - line2.AbsoluteStation + line2.EquivalentStation;
+            station = dis - underEquation.AbsoluteStation + underEquation.EquivalentStation;
         }
         /// <summary>
         /// 根据绝对距离计算长度--作废
