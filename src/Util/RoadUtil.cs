@@ -64,12 +64,12 @@ namespace LORDEVEL.PublicFunc.Util
         public static ProfileEntity CovertToProfileLinearOfPC(string roadName, ProfileElement alignmentComplex, LongSectionSpace longSectionSpace, IFeatureFactory featureFactory, IObjectSpace objectSpace)
         {
             // Entities of another type under this name are ignored.
-            LinearEntity l2lwp = longSectionSpace.ProfileEntityNameSet.Get(roadName);
+            LinearEntity linear = longSectionSpace.ProfileEntityNameSet.Get(roadName);
 
             ProfileEntity proEnt = null;
-            if (l2lwp != null && l2lwp is ProfileEntity)
+            if (linear != null && linear is ProfileEntity)
             {
-                proEnt = l2lwp as ProfileEntity;
+                proEnt = linear as ProfileEntity;
             }
             if (alignmentComplex != null)
             {
