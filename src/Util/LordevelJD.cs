@@ -718,7 +718,7 @@ namespace LORDEVEL.PublicFunc.Util
             }
             return ret;
         }
-        private JDExportPtData GetJmPt(LinearElement line,LineType start )
+        private JDExportPtData GetJmPt(LinearElement line,LineType lineType )
         {
             JDExportPtData  com = new JDExportPtData();
             if (line == null)
@@ -727,12 +727,12 @@ namespace LORDEVEL.PublicFunc.Util
             }
             com.StartDir = line.StartPoint.TangentDirection;
             DPoint3d pt = line.StartPoint.Coordinates;
-            if (start == LordevelJD.LineType.End)
+            if (lineType == LordevelJD.LineType.End)
             {
                 com.StartDir = line.EndPoint.TangentDirection;
                 pt = line.EndPoint.Coordinates;
             }
-            else if (start == LordevelJD.LineType.Mid)
+            else if (lineType == LordevelJD.LineType.Mid)
             {
                 double alength = line.Length;
                 LinearPoint lp = line.GetPointAtDistanceOffset(alength * 0.5, 0);
