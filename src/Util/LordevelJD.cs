@@ -334,10 +334,6 @@ namespace LORDEVEL.PublicFunc.Util
             DPoint3d pt = head.pt;
             double backL = head.backLegth;
             double headL = head.headLegth;
-            GetM(backL, head.radius);
-            GetM(headL, head.radius);
-            GetP(backL, head.radius);
-            GetP(headL, head.radius);
             double β1 = Getβ(backL, head.radius);
             double β2 = Getβ(headL, head.radius);
             double arcL = head.Length - backL - headL;

@@ -49,7 +49,6 @@ namespace LORDEVEL.PublicFunc.Util
                 l2lwp.AddStationing(DistanceAlongEntry.CreateForUI(0), StationEntry.CreateForUI(startStation, l2lwp));
 
                 objectSpace.PersistChanges(l2lwp);
-
             }
             return l2lwp;
         }
