@@ -332,13 +332,8 @@ namespace LORDEVEL.PublicFunc.Util
         public DPoint3d LastPt( JDImportData back, JDImportData head,double th ,string pian = "L")
         {
             DPoint3d pt = head.pt;
-            double headt = head.headT;
             double backL = head.backLegth;
             double headL = head.headLegth;
-            double m1 = GetM(backL, head.radius);
-            double m2 = GetM(headL, head.radius);
-            double p1 = GetP(backL, head.radius);
-            double p2 = GetP(headL, head.radius);
             double β1 = Getβ(backL, head.radius);
             double β2 = Getβ(headL, head.radius);
             double arcL = head.Length - backL - headL;
@@ -719,7 +714,7 @@ namespace LORDEVEL.PublicFunc.Util
             }
             return ret;
         }
-        private JDExportPtData GetJmPt(LinearElement line,LineType start )
+        private JDExportPtData GetJmPt(LinearElement line,LineType lineType )
         {
             JDExportPtData  com = new JDExportPtData();
             if (line == null)
@@ -728,12 +723,12 @@ namespace LORDEVEL.PublicFunc.Util
             }
             com.StartDir = line.StartPoint.TangentDirection;
             DPoint3d pt = line.StartPoint.Coordinates;
-            if (start == LordevelJD.LineType.End)
+            if (lineType == LordevelJD.LineType.End)
             {
                 com.StartDir = line.EndPoint.TangentDirection;
                 pt = line.EndPoint.Coordinates;
             }
-            else if (start == LordevelJD.LineType.Mid)
+            else if (lineType == LordevelJD.LineType.Mid)
             {
                 double alength = line.Length;
                 LinearPoint lp = line.GetPointAtDistanceOffset(alength * 0.5, 0);

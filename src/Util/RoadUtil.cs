@@ -49,8 +49,6 @@ namespace LORDEVEL.PublicFunc.Util
                 l2lwp.AddStationing(DistanceAlongEntry.CreateForUI(0), StationEntry.CreateForUI(startStation, l2lwp));
 
                 objectSpace.PersistChanges(l2lwp);
-
-                LinearElement cif = l2lwp.BaseGeometry;
             }
             return l2lwp;
         }
@@ -65,12 +63,12 @@ namespace LORDEVEL.PublicFunc.Util
         public static ProfileEntity CovertToProfileLinearOfPC(string roadName, ProfileElement alignmentComplex, LongSectionSpace longSectionSpace, IFeatureFactory featureFactory, IObjectSpace objectSpace)
         {
             // Entities of another type under this name are ignored.
-            LinearEntity l2lwp = longSectionSpace.ProfileEntityNameSet.Get(roadName);
+            LinearEntity linear = longSectionSpace.ProfileEntityNameSet.Get(roadName);
 
             ProfileEntity proEnt = null;
-            if (l2lwp != null && l2lwp is ProfileEntity)
+            if (linear != null && linear is ProfileEntity)
             {
-                proEnt = l2lwp as ProfileEntity;
+                proEnt = linear as ProfileEntity;
             }
             if (alignmentComplex != null)
             {
