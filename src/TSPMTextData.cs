@@ -266,7 +266,6 @@ namespace LORDEVEL.PublicFunc
                 try
                 {
                     double lineStart = 0;
-                    double roadStart = StartStation;
                     if (m_fileName == null)
                     {
                         System.Windows.Forms.MessageBox.Show("未选中相应文件");
@@ -413,8 +412,6 @@ namespace LORDEVEL.PublicFunc
                 // With no plan, the file is still parsed, but nothing is applied.
                 if (road == null) return;
                 LordevelDl lordevelDl = new LordevelDl(road, objectSpace);
-                double start = 0;
-                if (road.StationingEntity != null) start = road.StationingEntity.StartStation;
 
                 for (int i = 0; i < data.BeforeS.Count; i++)
                 {

@@ -54,13 +54,8 @@ namespace LORDEVEL.PublicFunc.EICADData
                 mDLStns.Clear();
                 LordevelDl dlUtil = new LordevelDl(road, objectSpace);
                 // These lines are read but the equations come only from the INI section.
-                List<string> lines = ReadFileLines(m_fileName, false);
-                double stStation = 0.0;
-                if (road.StationingEntity != null)
-                    stStation = road.StationingEntity.StartStation;
-                int lineCount = lines.Count;
+                ReadFileLines(m_fileName, false);
 
-                string newStationStr = string.Empty;
                 IniUtil iniUtil = new IniUtil(m_fileName);
                 var ifLengthism = iniUtil.ReadKeys("断链");
                 foreach (var line in ifLengthism.Keys)

@@ -199,7 +199,6 @@ namespace LORDEVEL.PublicFunc.EICADData
 
                 if (line != null && line.BaseGeometry != null)
                 {
-                    Bentley.CifNET.LinearGeometry.LinearElement LinearElement = line.BaseGeometry;
                     // The rules run is bracketed by snapshotting the elements before it and
                     // comparing after it.
                     if (filepath.IsApplyRules)

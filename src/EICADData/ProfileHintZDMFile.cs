@@ -39,7 +39,6 @@ namespace LORDEVEL.PublicFunc.EICADData
                 {
                     List<String> lines = DataTextFile.ReadFileLines(m_fileName, false);
                     double sr = 0.0;
-                    double stStation = StartStation;
 
                     int index = 0;
 
@@ -94,7 +93,6 @@ namespace LORDEVEL.PublicFunc.EICADData
                     char cuantity, chrIndex = 'A';
                     double sr = 0.0;
                     string stationK = "0";
-                    double stStation = StartStation;
                     double elevation = 0.0, radioCurve = 0.0;
                     int index = 0;
                     if (m_fileName == null)
