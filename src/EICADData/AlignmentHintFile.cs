@@ -193,7 +193,7 @@ namespace LORDEVEL.PublicFunc.EICADData
 
                     return lordevelJm.GetLinearElement();
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
                     MessageBox.Show("数据有问题");
                     return null;

@@ -191,7 +191,7 @@ namespace LORDEVEL.PublicFunc.EICADData
                     {
                         objectSpace.PersistTransients();
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         MessageBox.Show("断链有误");
                     }

@@ -214,7 +214,7 @@ namespace LORDEVEL.PublicFunc.EICADData
 
                     }
                 }
-                catch (System.IndexOutOfRangeException ex)
+                catch (System.IndexOutOfRangeException)
                 {
                     MessageBox.Show("文件格式错误");
                     return null;
