@@ -43,13 +43,13 @@ namespace LORDEVEL.PublicFunc.EICADData
                         zhuRoadStartStation = ZhuRoad.StationingEntity.StartStation;
                     // Example: road start station 1000 and given station 1250 give a distance of
                     // 250 along the base geometry.
-                    double ZhuRoadStartStation1 = ZhuRoadStartStation - zhuRoadStartStation;
-                    double ZhuRoadEndStation1 = ZhuRoadEndStation - zhuRoadStartStation;
+                    double ZhuRoadStartDistance = ZhuRoadStartStation - zhuRoadStartStation;
+                    double ZhuRoadEndDistance = ZhuRoadEndStation - zhuRoadStartStation;
 
-                    LinearPoint PointStart2 = ZhuRoad.BaseGeometry.GetPointAtDistanceOffset(ZhuRoadStartStation1, ZhuRoadStartoffset);
-                    LinearPoint PointStart = ZhuRoad.BaseGeometry.GetPointAtDistanceOffset(ZhuRoadEndStation1, ZhuRoadEndoffset);
-                    DVector3d dVector = new DVector3d(PointStart2.Coordinates, PointStart.Coordinates);
-                    pt = PointStart.Coordinates;
+                    LinearPoint PointStart = ZhuRoad.BaseGeometry.GetPointAtDistanceOffset(ZhuRoadStartDistance, ZhuRoadStartoffset);
+                    LinearPoint PointEnd = ZhuRoad.BaseGeometry.GetPointAtDistanceOffset(ZhuRoadEndDistance, ZhuRoadEndoffset);
+                    DVector3d dVector = new DVector3d(PointStart.Coordinates, PointEnd.Coordinates);
+                    pt = PointEnd.Coordinates;
                     return dVector;
                 }
                 return DVector3d.Zero;
@@ -89,8 +89,8 @@ namespace LORDEVEL.PublicFunc.EICADData
                         point1.Y = double.Parse(JDData[2]);
                         point2.X = double.Parse(JDData[5]);
                         point2.Y = double.Parse(JDData[4]);
-                        DVector3d Vc2 = new DVector3d(point1, point2);
-                        startangle = Vc2.AngleXY.Radians;
+                        DVector3d Vc = new DVector3d(point1, point2);
+                        startangle = Vc.AngleXY.Radians;
                         start.X = double.Parse(JDData[5]);
                         start.Y = double.Parse(JDData[4]);
                     }
@@ -131,9 +131,9 @@ namespace LORDEVEL.PublicFunc.EICADData
                             double zhuRoadStartStation = 0;
                             if (ZhuRoad.StationingEntity != null)
                                 zhuRoadStartStation = ZhuRoad.StationingEntity.StartStation;
-                            double ZhuRoadStartStation1 = ZhuRoadStartStation - zhuRoadStartStation;
+                            double ZhuRoadStartDistance = ZhuRoadStartStation - zhuRoadStartStation;
 
-                            LinearPoint PointStart = ZhuRoad.BaseGeometry.GetPointAtDistanceOffset(ZhuRoadStartStation1, ZhuRoadOffset);
+                            LinearPoint PointStart = ZhuRoad.BaseGeometry.GetPointAtDistanceOffset(ZhuRoadStartDistance, ZhuRoadOffset);
                             // The start direction is the main road's tangent at that station
                             // rotated by the skew angle.
                             startangle = PointStart.TangentVector.AngleXY.Radians + xietu;

@@ -156,14 +156,14 @@ namespace LORDEVEL.PublicFunc.EICADData
                                     // onward, so it assumes a prefix before the first '-'.
                                     if (tempK.Count() < 2)
                                     {
-                                        string[] aa = kStr.Split('-');
-                                        if (aa.Count() < 3)
+                                        string[] parts = kStr.Split('-');
+                                        if (parts.Count() < 3)
                                         {
-                                            stationK = "-" + aa[1];
+                                            stationK = "-" + parts[1];
                                         }
                                         else
                                         {
-                                            stationK = "-" + aa[1] + aa[2];
+                                            stationK = "-" + parts[1] + parts[2];
                                         }
                                     }
                                     else
