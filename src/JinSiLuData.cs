@@ -232,7 +232,7 @@ namespace LORDEVEL.PublicFunc
                     string[] sta = vertdatas[0].Split(chars);
                     if (sta.Length > 1)
                     {
-                        Convert.ToInt32(sta[1]);
+                        int staindex = Convert.ToInt32(sta[1]);
                         if (bState)
                         {
                             bState = false;

@@ -65,6 +65,8 @@ namespace LORDEVEL.PublicFunc.EICADData
             {
                 try
                 {
+                    var startPoint = new DPoint3d();
+                    var endPoint = new DPoint3d();
                     double kd, ks, ass, L;
                     int a;
                     List<String> lines = DataTextFile.ReadFileLines(m_fileName, true);
@@ -156,10 +158,10 @@ namespace LORDEVEL.PublicFunc.EICADData
                         // defaults to a line.
                         if (lineSep.Length > 6)
                             revFlag = int.Parse(lineSep[6]);
-                        double.Parse(pre[1]);
-                        double.Parse(pre[0]);
-                        double.Parse(pre[5]);
-                        double.Parse(pre[4]);
+                        startPoint.X = double.Parse(pre[1]);
+                        startPoint.Y = double.Parse(pre[0]);
+                        endPoint.X = double.Parse(pre[5]);
+                        endPoint.Y = double.Parse(pre[4]);
                         a = int.Parse(lineSep[0]);
                         ks = double.Parse(lineSep[4]);
                         ass = double.Parse(lineSep[5]);
@@ -175,7 +177,7 @@ namespace LORDEVEL.PublicFunc.EICADData
                         // Length is taken as an absolute value, so a negative length in the file
                         // only changes the sign it is written with.
                         L = System.Math.Abs(double.Parse(lineSep[2]));
-                        LordevelJM.ToTanAngle(double.Parse(next[2]));
+                        double retangle = LordevelJM.ToTanAngle(double.Parse(next[2]));
                         if (revFlag == 1)
                         {
                             lordevelJm.AddLine(L, double.Parse(next[2]), true);

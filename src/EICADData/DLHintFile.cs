@@ -54,7 +54,7 @@ namespace LORDEVEL.PublicFunc.EICADData
                 mDLStns.Clear();
                 LordevelDl dlUtil = new LordevelDl(road, objectSpace);
                 // These lines are read but the equations come only from the INI section.
-                ReadFileLines(m_fileName, false);
+                List<string> lines = ReadFileLines(m_fileName, false);
 
                 IniUtil iniUtil = new IniUtil(m_fileName);
                 var ifLengthism = iniUtil.ReadKeys("断链");
