@@ -39,7 +39,6 @@ namespace LORDEVEL.PublicFunc.EICADData
                 {
                     List<String> lines = DataTextFile.ReadFileLines(m_fileName, false);
                     double sr = 0.0;
-                    double stStation = StartStation;
 
                     int index = 0;
 
@@ -94,7 +93,6 @@ namespace LORDEVEL.PublicFunc.EICADData
                     char cuantity, chrIndex = 'A';
                     double sr = 0.0;
                     string stationK = "0";
-                    double stStation = StartStation;
                     double elevation = 0.0, radioCurve = 0.0;
                     int index = 0;
                     if (m_fileName == null)
@@ -158,14 +156,14 @@ namespace LORDEVEL.PublicFunc.EICADData
                                     // onward, so it assumes a prefix before the first '-'.
                                     if (tempK.Count() < 2)
                                     {
-                                        string[] aa = kStr.Split('-');
-                                        if (aa.Count() < 3)
+                                        string[] parts = kStr.Split('-');
+                                        if (parts.Count() < 3)
                                         {
-                                            stationK = "-" + aa[1];
+                                            stationK = "-" + parts[1];
                                         }
                                         else
                                         {
-                                            stationK = "-" + aa[1] + aa[2];
+                                            stationK = "-" + parts[1] + parts[2];
                                         }
                                     }
                                     else
@@ -216,7 +214,7 @@ namespace LORDEVEL.PublicFunc.EICADData
 
                     }
                 }
-                catch (System.IndexOutOfRangeException ex)
+                catch (System.IndexOutOfRangeException)
                 {
                     MessageBox.Show("文件格式错误");
                     return null;
