@@ -154,7 +154,7 @@ namespace LORDEVEL.PublicFunc
             result.Clear();
             if (road.Geometry != null) //判断是否决定了几何（是否激活道路）
             {
-                GetDICDData2(road, startstation, ref result);
+                GetDICDData(road, startstation, ref result);
                 var tmpTable = TxtToDatatble(result);
                 // A table with no rows is still passed on when TxtToDatatble gets one line or
                 // fewer.
@@ -219,7 +219,7 @@ namespace LORDEVEL.PublicFunc
             }
             return EiStation;
         }
-        private static bool GetDICDData2(LinearEntity2dInPlan road, double startstation, ref List<string> result)
+        private static bool GetDICDData(LinearEntity2dInPlan road, double startstation, ref List<string> result)
         {
             var TmpLordevel = new LordevelJM(road);
             List<JMExportData> tmpExportDatas = TmpLordevel.Export();
@@ -279,7 +279,7 @@ namespace LORDEVEL.PublicFunc
             result.Clear();
             if (road.Geometry != null) //判断是否决定了几何（是否激活道路）
             {
-                GetICDData2(road, ref result);
+                GetICDData(road, ref result);
                 SaveResult save = new SaveResult(result, SaveResult.FileType.ICD, filepath);
                 if (!save.SaveFunction()) return false;
                 // Success is shown only when rows exist, yet true is returned whenever the
@@ -296,7 +296,7 @@ namespace LORDEVEL.PublicFunc
             }
             return true;
         }
-        private static bool GetICDData2(LinearEntity2dInPlan le, ref List<string> result)
+        private static bool GetICDData(LinearEntity2dInPlan le, ref List<string> result)
         {
             var TmpLordevel = new LordevelJM(le);
             List<JMExportData> tmpExportDatas = TmpLordevel.Export();
@@ -536,7 +536,7 @@ namespace LORDEVEL.PublicFunc
             // written and true is returned.
             if (road.Geometry != null) //判断是否决定了几何（是否激活道路）
             {
-                GetBrfData2(road, startstation, ref result);
+                GetBrfData(road, startstation, ref result);
                 // The row count precedes the rows so a reader knows how many to expect.
                 sw.WriteLine(result.Count);
                 foreach (var item in result)
@@ -552,7 +552,7 @@ namespace LORDEVEL.PublicFunc
 
             return true;
         }
-        private static bool GetBrfData2(LinearEntity2dInPlan road, double startstation, ref List<string> result)
+        private static bool GetBrfData(LinearEntity2dInPlan road, double startstation, ref List<string> result)
         {
             var TmpLordevel = new LordevelJM(road);
             List<JMExportData> tmpExportDatas = TmpLordevel.Export();
