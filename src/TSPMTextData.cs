@@ -396,10 +396,10 @@ namespace LORDEVEL.PublicFunc
                 // of the columns chosen above is empty.
                 for (int i = 3; i < dataTable.Rows.Count; i++)
                 {
-                    if (string.IsNullOrEmpty(dataTable.Rows[i][columns[0] - 1].ToString()) || string.IsNullOrEmpty(dataTable.Rows[i][columns[1] - 1].ToString())) continue;
-
                     int indexBefore = columns[0] - 1;
                     int indexNext = columns[1] - 1;
+                    if (string.IsNullOrEmpty(dataTable.Rows[i][indexBefore].ToString()) || string.IsNullOrEmpty(dataTable.Rows[i][indexNext].ToString())) continue;
+
                     string before = dataTable.Rows[i][indexBefore].ToString();
                     string next = dataTable.Rows[i][indexNext].ToString();
                     //过滤X Y Z
